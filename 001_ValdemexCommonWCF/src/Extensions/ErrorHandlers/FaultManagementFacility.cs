@@ -1,0 +1,21 @@
+namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
+{
+    using Castle.Core;
+    using Castle.Core.Interceptor;
+    using Castle.MicroKernel.Facilities;
+    using Castle.MicroKernel.Registration;
+    using log4net;
+    using Castle.MicroKernel;
+    using Castle.MicroKernel.ModelBuilder;
+
+    public class FaultManagementFacility : AbstractFacility
+    {
+        protected override void Init()
+        {
+            // Registered under the key "FaultManagementInterceptor". The class is marked
+            // transient, so each intercepted component gets its own instance.
+            Kernel.AddComponent("FaultManagementInterceptor", typeof(FaultManagementInterceptor));
+            Kernel.ComponentModelBuilder.AddContributor(new FaultManagementInspector());
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.IO;
+using System.Web.Script.Serialization;
+using Valdemex.Grog.Update;
+using System;
+
+namespace Valdemex.Update
+{
+    public static class EulaHelper
+    {
+        /// <summary>
+        /// The ref parameter is only read here; the caller's Eula is never reassigned.
+        /// </summary>
+        public static void Write(string filePath, ref Eula eula)
+        {
+            // Passing false truncates any existing file, so each write replaces the whole JSON
+            // document.
+            using (StreamWriter stream = new StreamWriter(filePath, false))
+            {
+                JavaScriptSerializer jss = new JavaScriptSerializer();
+                stream.Write(jss.Serialize(eula));
+            }
+        }
+
+        public static Eula Read(string filePath)
+        {
+            // A missing file yields a fresh Eula, so callers never receive null and treat it as
+            // not yet accepted.
+            if (!File.Exists(filePath))
+            {
+                return new Eula();
+            }
+
+            // Unreadable or malformed JSON also falls back to a fresh Eula instead of throwing.
+            try
+            {
+                using (TextReader stream = new StreamReader(filePath))
+                {
+                    JavaScriptSerializer jss = new JavaScriptSerializer();
+                    return jss.Deserialize<Eula>(stream.ReadToEnd());
+                }
+            }
+            catch (Exception)
+            {
+                return new Eula();
+            }
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Valdemex.Update;
+
+namespace Valdemex.Update
+{
+    internal sealed class Utils
+    {
+        internal static List<string> ReadFileListing(string fileName, string baseDir, out long totalSize)
+        {
+            totalSize = 0;
+            List<string> fileList = new List<string>();
+
+            using (BinaryReader reader = new BinaryReader(File.Open(fileName, FileMode.Open)))
+            {
+                int fileLen = (int)reader.BaseStream.Length;
+                while (reader.BaseStream.Position < fileLen)
+                {
+                    // read in name length.
+                    int fileNameLength = reader.ReadInt32();
+
+                    // read in file name.
+                    string filePath = Encoding.Unicode.GetString(reader.ReadBytes(fileNameLength * 2));
+                    string absolutePath = baseDir + filePath;
+
+                    if (File.Exists(absolutePath))
+                    {
+                        fileList.Add(filePath);
+
+                        FileInfo info = new FileInfo(baseDir + filePath);
+                        totalSize += info.Length;
+                    }
+                }
+
+            }
+
+            return fileList;
+        }
+
+        internal static List<FilePatchRecord> ReadPatchRecords(string fileName)
+        {
+            List<FilePatchRecord> fList = new List<FilePatchRecord>();
+
+            using (BinaryReader reader = new BinaryReader(File.Open(fileName, FileMode.Open)))
+            {
+                int fileLen = (int)reader.BaseStream.Length;
+
+                while (reader.BaseStream.Position < fileLen)
+                {
+                    // record in file:
+                    // name length
+                    // name
+                    // old hash (16 bytes)
+                    // new hash (16 bytes)
+
+                    // read in name length.
+                    int fileNameLength = reader.ReadInt32();
+
+                    FilePatchRecord fpr = new FilePatchRecord();
+
+                    fpr.fileName     = Encoding.Unicode.GetString(reader.ReadBytes(fileNameLength * 2));
+                    fpr.fileSize     = 0;
+                    fpr.oldHash      = reader.ReadBytes(16);
+                    fpr.newHash      = reader.ReadBytes(16);
+                    fList.Add(fpr);
+                }
+            }
+
+            return fList;
+        }
+    }
+
+    internal class FilePatchRecord
+    {
+        public string fileName;
+        public long fileSize;
+        public byte[] oldHash;
+        public byte[] newHash;
+    }
+}
