@@ -53,11 +53,11 @@ namespace Valdemex.Launcher
             {
                 // Each completed piece is counted under exactly one source. Any peer type other
                 // than these three is not counted, but the completed-piece total is still updated.
-                if (peerInfo.Type == PeerType.WEB_SEED)
+                if (peerInfo.Type == PeerType.WebSeed)
                     this.SessionVersionWebPieces += 1;
-                else if (peerInfo.Type == PeerType.LAN_PEER)
+                else if (peerInfo.Type == PeerType.Local)
                     this.SessionVersionLpdPieces += 1;
-                else if (peerInfo.Type == PeerType.DHT_PEER)
+                else if (peerInfo.Type == PeerType.Peer)
                     this.SessionVersionPeerPieces += 1;
 
                 // The completed count comes from the peer's own total rather than being
@@ -735,8 +735,8 @@ namespace Valdemex.Launcher
                 this.funnelStats.SessionDownloaded = this.updater.SessionUpdateDownloaded;
                 // Each call appends at most one sample per list, so these averages are weighted by
                 // how often pieces arrive.
-                this.funnelStats.AverageActiveWebSeedCount = GetAveragePeerCount(peerType => { return (peerType == PeerType.WEB_SEED); }, ActiveWebSeedsCountList);
-                this.funnelStats.AverageActiveP2PCount = GetAveragePeerCount(peerType => { return (peerType == PeerType.DHT_PEER || peerType == PeerType.LAN_PEER); }, ActiveP2PCountList);
+                this.funnelStats.AverageActiveWebSeedCount = GetAveragePeerCount(peerType => { return (peerType == PeerType.WebSeed); }, ActiveWebSeedsCountList);
+                this.funnelStats.AverageActiveP2PCount = GetAveragePeerCount(peerType => { return (peerType == PeerType.Peer || peerType == PeerType.Local); }, ActiveP2PCountList);
                 this.funnelStats.HaveAllVersions = this.updater.UpdateDownloadProgress == 100f;
             }
         }

@@ -26,5 +26,6 @@ namespace Valdemex.Launcher
         EulaAccepted,
         EulaWindowEnds,
         ClientStarted,
+        User_Exit,
     }
 }

@@ -8,10 +8,6 @@ namespace Valdemex.Update
             get => ip;
             set => this.ip = value;
         }
-        /// <summary>
-        /// The default message is fetched through PeerInfo.ႠႤ with these fixed arguments.
-        /// </summary>
-        public IpBlockedException() => this.Ip = PeerInfo.ႠႤ(null, typeof(Patcher.ႨႨ), 278137709, 3);
         public IpBlockedException(string ip) : base(ip) => Ip = ip;
         public IpBlockedException(string ip, System.Exception inner) : base(ip, inner) => Ip = ip;
         /// <summary>
@@ -19,15 +15,6 @@ namespace Valdemex.Update
         /// </summary>
         protected IpBlockedException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
         {
-        }
-        internal sealed class CopyState
-        {
-            internal System.IO.Stream netStream; internal System.IO.Stream folderStream;
-            internal System.EventHandler<MessageCallbackArgs> messageCallback;
-            internal long processedBytes; internal double lastSpeed;
-            internal CopyState()
-            {
-            }
         }
         internal sealed class TransferStats
         {
@@ -56,34 +43,6 @@ namespace Valdemex.Update
             if ((key1 ^ key2) - 111 == 0)
                 headers = request.Headers;
             return (System.Net.WebHeaderCollection)headers;
-        }
-        internal static long GetEngineTotal<T0>(T0 engine, int key1, char key2) where T0 : MonoTorrent.Client.ClientEngine
-        {
-            long total;
-            // key1 XOR key2 minus 10 selects the total: 0 gives TotalDownloaded, 1 gives
-            // TotalDataBytesUploaded, any other value returns the fixed 6.
-            switch ((key1 ^ key2) - 10)
-            {
-                case 0:
-                    total = engine.TotalDownloaded;
-                    break;
-                case 1:
-                    total = engine.TotalDataBytesUploaded;
-                    break;
-                default:
-                    total = 6;
-                    break;
-            }
-
-            return total;
-        }
-        internal static string GetTorrentPath<T0>(T0 torrent, char key1, char key2) where T0 : MonoTorrent.Common.Torrent
-        {
-            System.IComparable path = null;
-            // A key mismatch returns null in place of the path.
-            if ((key1 ^ key2) - 72 == 0)
-                path = ((MonoTorrent.Common.Torrent)torrent).TorrentPath;
-            return (object)path as string;
         }
         internal static System.IO.FileAttributes GetAttributes<T0>(T0 info, short key1, int key2) where T0 : System.IO.FileSystemInfo
         {

@@ -26,7 +26,7 @@ namespace Valdemex.Update
         /// Starts with no version list, so a VersionFile built directly rather than loaded makes
         /// GetNewVersion return Error.
         /// </summary>
-        private PortMapper.InnerData portMapper = new PortMapper.InnerData();
+        private List<VersionInfo> versions;
 
         public static void Download(string url, string savePath)
         {
@@ -59,7 +59,7 @@ namespace Valdemex.Update
             VersionFile versionFile = new VersionFile();
             // The capacity is preset to the patch count, since exactly one entry is added per
             // patch.
-            versionFile.portMapper.versions = new List< VersionInfo >( patches.Count );
+            versionFile.versions = new List< VersionInfo >( patches.Count );
             foreach (Patch patch in patches)
             {
                 VersionInfo info = new VersionInfo();
@@ -83,7 +83,7 @@ namespace Valdemex.Update
                 }
                 info.packageName = packageName as string;
 
-                versionFile.portMapper.versions.Add(info);
+                versionFile.versions.Add(info);
             }
 
             return versionFile;
@@ -98,7 +98,7 @@ namespace Valdemex.Update
             
 			// No break: when several entries share a version name, the last one wins, unlike
 			// GetMajorVersion, which keeps the first match.
-			foreach (VersionInfo info in portMapper.versions)
+			foreach (VersionInfo info in versions)
             {
                 // Ordinal, case-sensitive string equality.
                 if (info.version == versionName)
@@ -122,7 +122,7 @@ namespace Valdemex.Update
         {
             VersionInfo result = null;
 
-            foreach( VersionInfo info in portMapper.versions)
+            foreach( VersionInfo info in versions)
             {
 				if(
                     info.type == "diff"
@@ -219,13 +219,13 @@ namespace Valdemex.Update
             versionInfo = null;
             //Cannot get version info from version file.
             if(
-                portMapper.versions == null
+                versions == null
             )
             {
                 return VersionFile.Result.Error;
             }
             //Version file is something wrong.
-            else if( portMapper.versions.Count <= 0 )
+            else if( versions.Count <= 0 )
             {
                 return VersionFile.Result.Error;
             }

@@ -14,7 +14,7 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
         {
             // Registered under the key "FaultManagementInterceptor". The class is marked
             // transient, so each intercepted component gets its own instance.
-            Kernel.AddComponent("FaultManagementInterceptor", typeof(FaultManagementInterceptor));
+            Kernel.Register(Component.For<FaultManagementInterceptor>().Named("FaultManagementInterceptor"));
             Kernel.ComponentModelBuilder.AddContributor(new FaultManagementInspector());
         }
     }

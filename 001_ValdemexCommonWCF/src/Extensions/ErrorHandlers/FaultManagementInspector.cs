@@ -20,7 +20,7 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
             {
                 // Registers the interceptor as a service dependency so the container resolves it,
                 // and so it must itself be registered.
-                model.Dependencies.Add(new DependencyModel(DependencyType.Service, null, typeof(FaultManagementInterceptor), false));
+                model.Dependencies.Add(new DependencyModel(null, typeof(FaultManagementInterceptor), false));
                 // AddFirst puts fault handling outermost, ahead of any other interceptors.
                 model.Interceptors.AddFirst(new InterceptorReference(typeof(FaultManagementInterceptor)));
             }

@@ -6,6 +6,7 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
     using System.Text;
     using Castle.Core;
     using Castle.Core.Interceptor;
+    using Castle.DynamicProxy;
     using log4net;
     using log4net.Core;
     using Valdemex.Common.Logging;

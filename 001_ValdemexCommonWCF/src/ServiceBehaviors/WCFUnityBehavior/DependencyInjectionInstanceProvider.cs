@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Valdemex.Common.WCF.ServiceBehaviors.WCFUnityBehavior
 {
@@ -29,7 +29,7 @@ namespace Valdemex.Common.WCF.ServiceBehaviors.WCFUnityBehavior
             if (retVal == null)
             {
                 // Reports the requested type and its name if the container gives back null.
-                throw new ResolutionFailedException(_serviceType, _serviceType.Name, null);
+                throw new ResolutionFailedException(_serviceType, _serviceType.Name, null, null);
             }
             return retVal;
         }

@@ -1,6 +1,7 @@
 namespace Valdemex.Common.WCF.ServiceBehaviors.WCFUnityBehavior
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Extension;
 
     public class WCFUnityContainerExtension : UnityContainerExtension
     {
