@@ -123,6 +123,9 @@ namespace Valdemex.StorageService.Proxy
         {
             using (OperationContextScope scope = new OperationContextScope(InnerChannel))
             {
+                // Every parameter travels in the URI; without this Mono writes an empty JSON body
+                // and fails.
+                WebOperationContext.Current.OutgoingRequest.SuppressEntityBody = true;
                 Channel.Delete(apiKey, signature, bucket, key);
             }
         }
@@ -131,6 +134,9 @@ namespace Valdemex.StorageService.Proxy
         {
             using (OperationContextScope scope = new OperationContextScope(InnerChannel))
             {
+                // Every parameter travels in the URI; without this Mono writes an empty JSON body
+                // and fails.
+                WebOperationContext.Current.OutgoingRequest.SuppressEntityBody = true;
                 Channel.Restore(apiKey, signature, bucket, key);
             }
         }

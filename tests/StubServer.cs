@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Collections.Generic;
+using Valdemex.StorageService.Contract;
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Valdemex.Tests
+{
+    /// <summary>
+    /// Starts stubs/services.py on a free loopback port with a fresh data folder, for one test class.
+    /// </summary>
+    public class StubServer : IDisposable
+    {
+        public const string ApiKey = "test-key";
+        public const string PrivateKey = "test-private";
+        public const string Product = "11111111-2222-3333-4444-555555555555";
+        public const string OtherApiKey = "other-key";
+        public const string OtherProduct = "66666666-7777-8888-9999-000000000000";
+        public static readonly byte[] Token = { 1, 2, 3 };
+
+        private readonly Process process;
+
+        public StubServer() : this(null) { }
+
+        protected StubServer(Action<string> writeData)
+        {
+            Data = Path.Combine(Path.GetTempPath(), "valdemex-stub-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Data);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://127.0.0.1:" + Port + "/";
+            writeData?.Invoke(Data);
+
+            string script = Path.Combine(RepositoryRoot(), "stubs", "services.py");
+            process = Process.Start(new ProcessStartInfo("python3",
+                string.Format("\"{0}\" --port {1} --data \"{2}\" --token {3} --account {4}:{5}:{6} --account {7}:other-private:{8}",
+                              script, Port, Data, Convert.ToBase64String(Token), ApiKey, PrivateKey, Product, OtherApiKey, OtherProduct))
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            process.StandardOutput.ReadLine();
+        }
+
+        public int Port { get; private set; }
+        public string Url { get; private set; }
+        public string Data { get; private set; }
+
+        /// <summary>
+        /// Creates a bucket of the test account by a signed PUT: the client's own call has two body
+        /// parameters, which Mono's WebHttp client cannot send.
+        /// </summary>
+        public void SubscribeBucket(string bucket)
+        {
+            var values = new Dictionary<string, string> { { "api_key", ApiKey }, { "bucket", bucket }, { "description", "test" } };
+            using (var client = new WebClient())
+            {
+                client.Proxy = null;
+                client.UploadString(Url + "Bucket.svc/" + ApiKey + "/" + bucket, "PUT",
+                    "{\"sig\":\"" + SignatureBuilder.ComputeSignature(values, PrivateKey) + "\",\"description\":\"test\"}");
+            }
+        }
+
+        public static string RepositoryRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "services.py")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+            Directory.Delete(Data, true);
+        }
+    }
+}
