@@ -7,6 +7,7 @@
 Requests that come through it as a proxy (absolute URI) are served by their path.
 
   python3 stubs/services.py --port N --data DIR [--token BASE64] [--account KEY:PRIVATE:PRODUCT]...
+                            [--bucket KEY:NAME]...
 
 DIR/update.json:       {"config": {KEY: VALUE}, "packages": {ENV: [Package]}, "blocked": [ADDRESS]}
 DIR/onlineconfig.json: {ID: {"parameters": [{"Name": N, "Values": [V]}], "token": optional}}
@@ -48,7 +49,7 @@ def to_json(value):
 
 
 class Storage:
-    def __init__(self, folder, token, accounts):
+    def __init__(self, folder, token, accounts, buckets):
         self.folder, self.token, self.lock = folder, token, threading.RLock()
         self.path = os.path.join(folder, 'storage.json')
         self.state = {'accounts': {}}
@@ -58,6 +59,9 @@ class Storage:
         for seed in accounts:
             key, private, product = seed.split(':', 2)
             self.state['accounts'].setdefault(key, self.new_account(key, private, product, key, '', '', False))
+        for seed in buckets:
+            key, name = seed.split(':', 1)
+            self.account(key)['buckets'].setdefault(name, {'description': '', 'created': time.time(), 'contents': {}})
         self.save()
 
     @staticmethod
@@ -410,11 +414,12 @@ def main():
     parser.add_argument('--data', required=True)
     parser.add_argument('--token', help='the Ubi-token (base64) that admin account calls must carry')
     parser.add_argument('--account', action='append', default=[], help='KEY:PRIVATE:PRODUCT, a confirmed account')
+    parser.add_argument('--bucket', action='append', default=[], help='KEY:NAME, a bucket of that account')
     args = parser.parse_args()
     os.makedirs(args.data, exist_ok=True)
     server = Server(('127.0.0.1', args.port), Handler)
     server.folder = args.data
-    server.storage = Storage(args.data, args.token, args.account)
+    server.storage = Storage(args.data, args.token, args.account, args.bucket)
     print('listening on http://127.0.0.1:%d/' % args.port, flush=True)
     server.serve_forever()
 

@@ -33,8 +33,6 @@ namespace Valdemex.Tests
         [Fact]
         public void ListsBucketsAndUnsubscribesOne()
         {
-            stub.SubscribeBucket("keep");
-            stub.SubscribeBucket("drop");
             Assert.Contains("drop", storage.GetBucketList());
 
             using (var client = new ConfigurationServiceClient(stub.Url))
@@ -49,7 +47,6 @@ namespace Valdemex.Tests
         [Fact]
         public void ListsDeletesAndRestoresContent()
         {
-            stub.SubscribeBucket("content");
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "hello");
             Assert.Equal(System.Net.HttpStatusCode.OK, storage.UploadFile("content", "a.txt", file, "text/plain"));

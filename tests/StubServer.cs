@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Collections.Generic;
-using Valdemex.StorageService.Contract;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Valdemex.Tests
@@ -23,9 +21,12 @@ namespace Valdemex.Tests
 
         private readonly Process process;
 
-        public StubServer() : this(null) { }
+        public StubServer() : this(false) { }
 
-        protected StubServer(Action<string> writeData)
+        /// <summary>
+        /// blocked lists this machine's address, so the update and online config services answer 403.
+        /// </summary>
+        protected StubServer(bool blocked)
         {
             Data = Path.Combine(Path.GetTempPath(), "valdemex-stub-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
@@ -34,11 +35,16 @@ namespace Valdemex.Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Url = "http://127.0.0.1:" + Port + "/";
-            writeData?.Invoke(Data);
+            File.WriteAllText(Path.Combine(Data, "onlineconfig.json"),
+                "{\"pelmevel\": {\"parameters\": [{\"Name\": \"StorageServiceURL\", \"Values\": [\"" + Url + "\"]}]}," +
+                " \"locked\": {\"token\": \"secret\", \"parameters\": []}}");
+            File.WriteAllText(Path.Combine(Data, "update.json"), File.ReadAllText(Path.Combine(RepositoryRoot(), "tests", "update.json"))
+                .Replace("\"blocked\": []", blocked ? "\"blocked\": [\"127.0.0.1\"]" : "\"blocked\": []"));
 
             string script = Path.Combine(RepositoryRoot(), "stubs", "services.py");
             process = Process.Start(new ProcessStartInfo("python3",
-                string.Format("\"{0}\" --port {1} --data \"{2}\" --token {3} --account {4}:{5}:{6} --account {7}:other-private:{8}",
+                string.Format("\"{0}\" --port {1} --data \"{2}\" --token {3} --account {4}:{5}:{6} --account {7}:other-private:{8}" +
+                " --bucket {4}:keep --bucket {4}:drop --bucket {4}:content --bucket {4}:reports",
                               script, Port, Data, Convert.ToBase64String(Token), ApiKey, PrivateKey, Product, OtherApiKey, OtherProduct))
             { UseShellExecute = false, RedirectStandardOutput = true });
             process.StandardOutput.ReadLine();
@@ -47,21 +53,6 @@ namespace Valdemex.Tests
         public int Port { get; private set; }
         public string Url { get; private set; }
         public string Data { get; private set; }
-
-        /// <summary>
-        /// Creates a bucket of the test account by a signed PUT: the client's own call has two body
-        /// parameters, which Mono's WebHttp client cannot send.
-        /// </summary>
-        public void SubscribeBucket(string bucket)
-        {
-            var values = new Dictionary<string, string> { { "api_key", ApiKey }, { "bucket", bucket }, { "description", "test" } };
-            using (var client = new WebClient())
-            {
-                client.Proxy = null;
-                client.UploadString(Url + "Bucket.svc/" + ApiKey + "/" + bucket, "PUT",
-                    "{\"sig\":\"" + SignatureBuilder.ComputeSignature(values, PrivateKey) + "\",\"description\":\"test\"}");
-            }
-        }
 
         public static string RepositoryRoot()
         {
@@ -78,5 +69,13 @@ namespace Valdemex.Tests
             process.WaitForExit();
             Directory.Delete(Data, true);
         }
+    }
+}
+
+namespace Valdemex.Tests
+{
+    public class BlockedStubServer : StubServer
+    {
+        public BlockedStubServer() : base(true) { }
     }
 }
