@@ -326,7 +326,7 @@ class Handler(BaseHTTPRequestHandler):
             return storage.upload(query, data)
         if service == 'download.ashx' and self.command == 'GET':
             return storage.download(query)
-        body = self.wrapped_body(data, service)
+        body = self.wrapped_body(data)
         if service == 'Account.svc':
             result = storage.account_call(self.command, rest, query, body, self.headers)
         elif service == 'Bucket.svc':
@@ -337,9 +337,10 @@ class Handler(BaseHTTPRequestHandler):
             raise Fault(GENERIC, 'No such service')
         return None if result is None else {self.operation(service, rest): result}
 
-    def wrapped_body(self, data, service):
+    @staticmethod
+    def wrapped_body(data):
         """The body parameters: JSON, or XML where the contract sets no RequestFormat. Mono's client
-        sends a lone body parameter bare, not wrapped in an object named by the operation."""
+        sends a lone XML body parameter bare, not wrapped in an element named by the operation."""
         if not data.strip():
             return {}
         if data.lstrip().startswith(b'<'):
@@ -349,8 +350,7 @@ class Handler(BaseHTTPRequestHandler):
             body = json.loads(data.decode('utf-8'))
         if isinstance(body, dict):
             return body
-        lone = {('Account.svc', 'DELETE'): 'apiKey', ('Bucket.svc', 'DELETE'): 'sig'}
-        return {lone.get((service, self.command)): body}
+        return {'sig': body}  # UnsubscribeBucket, whose only body parameter is sig
 
     def operation(self, service, rest):
         """The name of the wrapped result, <Operation>Result, as WCF writes it."""
