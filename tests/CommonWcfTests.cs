@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -73,7 +74,7 @@ namespace Valdemex.Tests
     public interface IWorker
     {
         [OperationContract]
-        void Run(Exception toThrow);
+        void Run(Exception toThrow, string password);
 
         void Helper(Exception toThrow);
     }
@@ -81,7 +82,8 @@ namespace Valdemex.Tests
     [FaultManagement(AllowedExceptionType = typeof(ArgumentException))]
     public class Worker : IWorker
     {
-        public void Run(Exception toThrow) { throw toThrow; }
+        [Valdemex.Common.Logging.AutoLog(ExcludedParameters = new[] { "password" })]
+        public void Run(Exception toThrow, string password) { throw toThrow; }
         public void Helper(Exception toThrow) { throw toThrow; }
     }
 
@@ -196,12 +198,17 @@ namespace Valdemex.Tests
             container.AddFacility<FaultManagementFacility>();
             container.Register(Component.For<IWorker>().ImplementedBy<Worker>());
             var worker = container.Resolve<IWorker>();
+            var log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
 
-            Assert.Throws<ArgumentNullException>(() => worker.Run(new ArgumentNullException("x")));
-            var fault = Assert.Throws<FaultException<ReceiverFault>>(() => worker.Run(new InvalidOperationException("secret")));
+            Assert.Throws<ArgumentNullException>(() => worker.Run(new ArgumentNullException("x"), "pw"));
+            var fault = Assert.Throws<FaultException<ReceiverFault>>(() => worker.Run(new InvalidOperationException("secret"), "pw"));
             Assert.Equal(ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER, fault.Detail.ErrorNumber);
             Assert.Equal("256", fault.Code.SubCode.Name);
             Assert.DoesNotContain("secret", fault.Message);
+            var logged = log.GetEvents().Last(e => e.Level == log4net.Core.Level.Error).RenderedMessage;
+            Assert.StartsWith("An unexpected error occured while calling method Run {toThrow=System.InvalidOperationException: secret", logged);
+            Assert.DoesNotContain("password", logged);
             Assert.Throws<InvalidOperationException>(() => worker.Helper(new InvalidOperationException("plain")));
         }
 
