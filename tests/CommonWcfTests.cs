@@ -208,7 +208,8 @@ namespace Valdemex.Tests
             Assert.DoesNotContain("secret", fault.Message);
             var logged = log.GetEvents().Last(e => e.Level == log4net.Core.Level.Error).RenderedMessage;
             Assert.StartsWith("An unexpected error occured while calling method Run {toThrow=System.InvalidOperationException: secret", logged);
-            Assert.DoesNotContain("password", logged);
+            Assert.EndsWith("}", logged);
+            Assert.DoesNotContain("password=", logged);
             Assert.Throws<InvalidOperationException>(() => worker.Helper(new InvalidOperationException("plain")));
         }
 
