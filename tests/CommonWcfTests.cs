@@ -102,22 +102,13 @@ namespace Valdemex.Tests
 
     public class CommonWcfTests
     {
-        private static string FreeUrl()
-        {
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return "http://127.0.0.1:" + port + "/";
-        }
-
         /// <summary>
         /// Mono's ServiceHost does not take service behaviors from the service class's attributes,
         /// so the host adds that attribute itself, as a host's configuration would.
         /// </summary>
         private static WebServiceHost Host(Type service, Type contract, IEndpointBehavior behavior, out string url)
         {
-            url = FreeUrl();
+            url = StubServer.FreeUrl();
             var host = new WebServiceHost(service, new Uri(url));
             foreach (IServiceBehavior attribute in service.GetCustomAttributes(typeof(IServiceBehavior), true))
                 host.Description.Behaviors.Add(attribute);
@@ -216,7 +207,7 @@ namespace Valdemex.Tests
         [Fact]
         public void EnsureCommonFaultsRefusesAContractWithoutSenderFault()
         {
-            var host = new ServiceHost(typeof(HalfFaulted), new Uri(FreeUrl()));
+            var host = new ServiceHost(typeof(HalfFaulted), new Uri(StubServer.FreeUrl()));
             host.AddServiceEndpoint(typeof(IHalfFaulted), new BasicHttpBinding(), "");
             host.Description.Behaviors.Add(new EnsureCommonFaultsBehavior());
             var error = Assert.Throws<InvalidOperationException>(() => host.Open());

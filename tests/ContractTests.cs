@@ -87,10 +87,7 @@ namespace Valdemex.Tests
         [Fact]
         public void JsonFaultsComeBackAsTypedFaultExceptions()
         {
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-            listener.Stop();
+            var url = StubServer.FreeUrl();
 
             var host = new WebServiceHost(typeof(Faulting), new Uri(url));
             host.AddServiceEndpoint(typeof(IFaulting), new WebHttpBinding(), "").Behaviors.Add(new JSONFaultBehavior());

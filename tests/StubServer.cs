@@ -30,11 +30,8 @@ namespace Valdemex.Tests
         {
             Data = Path.Combine(Path.GetTempPath(), "valdemex-stub-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Url = "http://127.0.0.1:" + Port + "/";
+            Url = FreeUrl();
+            Port = new Uri(Url).Port;
             File.WriteAllText(Path.Combine(Data, "onlineconfig.json"),
                 "{\"pelmevel\": {\"parameters\": [{\"Name\": \"StorageServiceURL\", \"Values\": [\"" + Url + "\"]}]}," +
                 " \"locked\": {\"token\": \"secret\", \"parameters\": []}}");
@@ -53,6 +50,18 @@ namespace Valdemex.Tests
         public int Port { get; private set; }
         public string Url { get; private set; }
         public string Data { get; private set; }
+
+        /// <summary>
+        /// An address on a loopback port that nothing listens on.
+        /// </summary>
+        public static string FreeUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port + "/";
+        }
 
         public static string RepositoryRoot()
         {
