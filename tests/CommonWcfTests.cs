@@ -100,6 +100,18 @@ namespace Valdemex.Tests
         public void Work() { }
     }
 
+    [ServiceContract]
+    public interface IFaulted
+    {
+        [OperationContract, FaultContract(typeof(ReceiverFault)), FaultContract(typeof(SenderFault))]
+        void Work();
+    }
+
+    public class Faulted : IFaulted
+    {
+        public void Work() { throw new InvalidOperationException("kaput"); }
+    }
+
     public class CommonWcfTests
     {
         /// <summary>
@@ -213,6 +225,27 @@ namespace Valdemex.Tests
             var error = Assert.Throws<InvalidOperationException>(() => host.Open());
             Assert.Contains("typeof(SenderFault)", error.Message);
             host.Abort();
+        }
+
+        [Fact]
+        public void EnsureCommonFaultsAnswersAPlainExceptionWithTheGenericReceiverFault()
+        {
+            string url = StubServer.FreeUrl();
+            var host = new ServiceHost(typeof(Faulted), new Uri(url));
+            host.AddServiceEndpoint(typeof(IFaulted), new BasicHttpBinding(), "");
+            host.Description.Behaviors.Add(new EnsureCommonFaultsBehavior());
+            host.Open();
+            try
+            {
+                var client = ChannelFactory<IFaulted>.CreateChannel(new BasicHttpBinding(), new EndpointAddress(url));
+                for (int call = 0; call < 2; call++)
+                {
+                    var fault = Assert.Throws<FaultException<ReceiverFault>>(() => client.Work());
+                    Assert.Equal(ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER, fault.Detail.ErrorNumber);
+                    Assert.Equal("kaput", fault.Reason.ToString());
+                }
+            }
+            finally { host.Abort(); }
         }
 
         [Fact]

@@ -26,6 +26,5 @@ namespace Valdemex.Launcher
         EulaAccepted,
         EulaWindowEnds,
         ClientStarted,
-        User_Exit,
     }
 }

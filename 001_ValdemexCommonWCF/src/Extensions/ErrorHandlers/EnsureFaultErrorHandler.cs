@@ -29,10 +29,10 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
             if (fault == null)
             {
                 // The reason carries error.Message, so the exception text reaches the client. The
-                // code is the number as text, "256".
+                // code is a Receiver code with the number as subcode, Receiver/"256".
                 FaultException<ReceiverFault> faultException = new FaultException<ReceiverFault>(
                     ReceiverFault.GenerateUnexpectedReceiverFault(), error.Message,
-                    new FaultCode((ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER).ToString()));
+                    FaultCode.CreateReceiverFaultCode(new FaultCode((ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER).ToString())));
                 MessageFault messageFault = faultException.CreateMessageFault();
                 fault = Message.CreateMessage(version, messageFault, faultException.Action);
             }

@@ -313,7 +313,7 @@ namespace Valdemex.Launcher.Installer
             }
 
             // The window is hidden rather than closed, even if the launch failed. Closing is left
-            // to the User_Exit case in OnUploadMetricsComplete.
+            // to the ClickOnceInstallerEnds case in OnUploadMetricsComplete.
             this.Hide();
         }
 
@@ -325,7 +325,7 @@ namespace Valdemex.Launcher.Installer
         private void OnUploadMetricsComplete(object sender, UploadMetricsEventArgs e)
         {
             // Don't close via other means than iphm_DownloadApplicationCompleted callback before we're done	
-            if (e.MetricInstallStatus == InstallStatus.User_Exit)
+            if (e.MetricInstallStatus == InstallStatus.ClickOnceInstallerEnds)
             {
                 // The upload callback may run off the UI thread, so Close is marshalled through
                 // the Dispatcher.
