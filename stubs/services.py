@@ -131,9 +131,9 @@ class Storage:
         self.check_token(headers)
         if method == 'PUT' and path == '':
             a = self.account(body.get('apiKey'))
-            for field, wire in (('name', 'name'), ('description', 'description'), ('owner', 'owner'), ('product', 'product')):
-                if body.get(wire):
-                    a[field] = body[wire]
+            for field in ('name', 'description', 'owner', 'product'):
+                if body.get(field):
+                    a[field] = body[field]
             a['PendingActivation'] = False
             return self.account_dto(a)
         if method == 'DELETE' and path == '':

@@ -118,7 +118,7 @@ namespace Valdemex.Tests
         /// Mono's ServiceHost does not take service behaviors from the service class's attributes,
         /// so the host adds that attribute itself, as a host's configuration would.
         /// </summary>
-        private static WebServiceHost Host(Type service, Type contract, IEndpointBehavior behavior, out string url)
+        internal static WebServiceHost Host(Type service, Type contract, IEndpointBehavior behavior, out string url)
         {
             url = StubServer.FreeUrl();
             var host = new WebServiceHost(service, new Uri(url));

@@ -87,11 +87,8 @@ namespace Valdemex.Tests
         [Fact]
         public void JsonFaultsComeBackAsTypedFaultExceptions()
         {
-            var url = StubServer.FreeUrl();
-
-            var host = new WebServiceHost(typeof(Faulting), new Uri(url));
-            host.AddServiceEndpoint(typeof(IFaulting), new WebHttpBinding(), "").Behaviors.Add(new JSONFaultBehavior());
-            host.Open();
+            string url;
+            var host = CommonWcfTests.Host(typeof(Faulting), typeof(IFaulting), new JSONFaultBehavior(), out url);
             try
             {
                 using (var factory = new WebHttpJSONFaultChannelFactory<IFaulting>(new Uri(url)))

@@ -31,7 +31,6 @@ namespace Valdemex.Tests
             Data = Path.Combine(Path.GetTempPath(), "valdemex-stub-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
             Url = FreeUrl();
-            Port = new Uri(Url).Port;
             File.WriteAllText(Path.Combine(Data, "onlineconfig.json"),
                 "{\"pelmevel\": {\"parameters\": [{\"Name\": \"StorageServiceURL\", \"Values\": [\"" + Url + "\"]}]}," +
                 " \"locked\": {\"token\": \"secret\", \"parameters\": []}}");
@@ -42,12 +41,11 @@ namespace Valdemex.Tests
             process = Process.Start(new ProcessStartInfo("python3",
                 string.Format("\"{0}\" --port {1} --data \"{2}\" --token {3} --account {4}:{5}:{6} --account {7}:other-private:{8}" +
                 " --bucket {4}:keep --bucket {4}:drop --bucket {4}:content --bucket {4}:reports",
-                              script, Port, Data, Convert.ToBase64String(Token), ApiKey, PrivateKey, Product, OtherApiKey, OtherProduct))
+                              script, new Uri(Url).Port, Data, Convert.ToBase64String(Token), ApiKey, PrivateKey, Product, OtherApiKey, OtherProduct))
             { UseShellExecute = false, RedirectStandardOutput = true });
             process.StandardOutput.ReadLine();
         }
 
-        public int Port { get; private set; }
         public string Url { get; private set; }
         public string Data { get; private set; }
 
