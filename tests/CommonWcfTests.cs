@@ -41,6 +41,7 @@ namespace Valdemex.Tests
         {
             if (kind == "sender") throw SenderFault.CreateFaultException(new SenderFault(300, "bad input"));
             if (kind == "receiver") throw ReceiverFault.GenerateUnexpectedReceiverFaultException();
+            if (kind == "plain") throw new FaultException("no detail");
             throw new FormatException("not a number");
         }
     }
@@ -83,6 +84,13 @@ namespace Valdemex.Tests
     public class Worker : IWorker
     {
         [Valdemex.Common.Logging.AutoLog(ExcludedParameters = new[] { "password" })]
+        public void Run(Exception toThrow, string password) { throw toThrow; }
+        public void Helper(Exception toThrow) { throw toThrow; }
+    }
+
+    [FaultManagement]
+    public class StrictWorker : IWorker
+    {
         public void Run(Exception toThrow, string password) { throw toThrow; }
         public void Helper(Exception toThrow) { throw toThrow; }
     }
@@ -187,6 +195,10 @@ namespace Valdemex.Tests
                 Assert.Equal(HttpStatusCode.InternalServerError, receiver.Item1);
                 Assert.Contains("\"ErrorNumber\":256", receiver.Item2);
 
+                var plain = Get(url + "fail?kind=plain");
+                Assert.Equal(HttpStatusCode.InternalServerError, plain.Item1);
+                Assert.Contains("\"ErrorNumber\":256", plain.Item2);
+
                 var format = Get(url + "fail?kind=format");
                 Assert.Equal(HttpStatusCode.BadRequest, format.Item1);
                 Assert.Equal("\"Invalid parameter : not a number\"", format.Item2);
@@ -214,6 +226,11 @@ namespace Valdemex.Tests
             Assert.EndsWith("}", logged);
             Assert.DoesNotContain("password=", logged);
             Assert.Throws<InvalidOperationException>(() => worker.Helper(new InvalidOperationException("plain")));
+
+            // Without an allowed type every exception of an operation becomes the generic fault.
+            var strict = new WindsorContainer().AddFacility<FaultManagementFacility>()
+                .Register(Component.For<IWorker>().ImplementedBy<StrictWorker>()).Resolve<IWorker>();
+            Assert.Throws<FaultException<ReceiverFault>>(() => strict.Run(new ArgumentException("x"), "pw"));
         }
 
         [Fact]
@@ -224,6 +241,15 @@ namespace Valdemex.Tests
             host.Description.Behaviors.Add(new EnsureCommonFaultsBehavior());
             var error = Assert.Throws<InvalidOperationException>(() => host.Open());
             Assert.Contains("typeof(SenderFault)", error.Message);
+            host.Abort();
+
+            // A metadata endpoint listed first is skipped, and the endpoints after it are still checked.
+            host = new ServiceHost(typeof(HalfFaulted), new Uri(StubServer.FreeUrl()));
+            host.Description.Behaviors.Add(new ServiceMetadataBehavior());
+            host.AddServiceEndpoint(typeof(IMetadataExchange), MetadataExchangeBindings.CreateMexHttpBinding(), "mex");
+            host.AddServiceEndpoint(typeof(IHalfFaulted), new BasicHttpBinding(), "");
+            host.Description.Behaviors.Add(new EnsureCommonFaultsBehavior());
+            Assert.Throws<InvalidOperationException>(() => host.Open());
             host.Abort();
         }
 
@@ -242,7 +268,7 @@ namespace Valdemex.Tests
                 {
                     var fault = Assert.Throws<FaultException<ReceiverFault>>(() => client.Work());
                     Assert.Equal(ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER, fault.Detail.ErrorNumber);
-                    Assert.Equal("kaput", fault.Reason.ToString());
+                    Assert.Equal(ReceiverFault.ERR_COMMON_UNEXPECTED_STR, fault.Reason.ToString());
                 }
             }
             finally { host.Abort(); }
@@ -287,6 +313,10 @@ namespace Valdemex.Tests
             Assert.False(capabilities.SupportsClientWindowsIdentity);
             Assert.Equal("http", element.Scheme);
             Assert.Equal("true", element.GetTransportTokenAssertion().GetAttribute("RequireClientCertificate"));
+
+            element.MaxReceivedMessageSize = 12345;
+            var clone = (SSLPassthroughTransportBindingElement)element.Clone();
+            Assert.Equal(12345, clone.MaxReceivedMessageSize);
         }
     }
 }

@@ -24,6 +24,9 @@ namespace Valdemex.Tests
     {
         [OperationContract, WebGet(UriTemplate = "fail?sender={sender}", ResponseFormat = WebMessageFormat.Json)]
         string Fail(bool sender);
+
+        [OperationContract, WebGet(UriTemplate = "plain", ResponseFormat = WebMessageFormat.Json)]
+        string Plain();
     }
 
     public class Faulting : IFaulting
@@ -34,6 +37,8 @@ namespace Valdemex.Tests
                 throw SenderFault.CreateFaultException(new SenderFault((int)SenderFaultErrorCode.InvalidKey, "no such key"));
             throw ReceiverFault.GenerateUnexpectedReceiverFaultException();
         }
+
+        public string Plain() { throw new FaultException("no detail"); }
     }
 
     public class ContractTests
@@ -71,6 +76,19 @@ namespace Valdemex.Tests
             Assert.False(validator.Validate(request, "other"));
             request.Offset = 1;
             Assert.False(validator.Validate(request, "p"));
+
+            // A download link signed as the report uploader signs it is valid on a server of another culture.
+            DateTime expire = new DateTime(2030, 1, 2, 15, 4, 5);
+            var link = new System.Collections.Generic.Dictionary<string, string>
+                { { "api_key", "k" }, { "key", "x" }, { "bucket", "b" }, { "expire", expire.ToString("G", new System.Globalization.CultureInfo("en-US")) } };
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                var download = new Download { ApiKey = "k", Key = "x", Bucket = "b", ExpireDateTime = expire, Signature = SignatureBuilder.ComputeSignature(link, "p") };
+                Assert.True(validator.Validate(download, "p"));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -100,9 +118,22 @@ namespace Valdemex.Tests
 
                     var receiver = Assert.Throws<FaultException<ReceiverFault>>(() => channel.Fail(false));
                     Assert.Equal(ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER, receiver.Detail.ErrorNumber);
+
+                    var plain = Assert.Throws<FaultException<ReceiverFault>>(() => channel.Plain());
+                    Assert.Equal(ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER, plain.Detail.ErrorNumber);
                 }
             }
             finally { host.Close(); }
+
+            // The surrogate writes a fault as its detail, so it reads back as the same typed fault.
+            var serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(
+                typeof(FaultException), new Type[0], int.MaxValue, false, new FaultExceptionDataContractSurrogate(), false);
+            var stream = new System.IO.MemoryStream();
+            serializer.WriteObject(stream, SenderFault.CreateFaultException(new SenderFault((int)SenderFaultErrorCode.InvalidKey, "no such key")));
+            stream.Position = 0;
+            var read = Assert.IsType<FaultException<SenderFault>>(serializer.ReadObject(stream));
+            Assert.Equal((int)SenderFaultErrorCode.InvalidKey, read.Detail.ErrorNumber);
+            Assert.Equal("no such key", read.Detail.Description);
         }
     }
 }

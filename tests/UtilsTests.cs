@@ -28,6 +28,19 @@ namespace Valdemex.Tests
         }
 
         [Fact]
+        public void IpcServerStopReturnsWhenNotRunning()
+        {
+            var idle = new Server("valdemex-test-idle", 2, m => null);
+            Assert.True(System.Threading.Tasks.Task.Run(() => idle.Stop()).Wait(10000));
+
+            // Message-mode pipes fail here, so the started workers end at once; the second Stop finds none.
+            var server = new Server("valdemex-test-twice", 2, m => null);
+            server.Start();
+            server.Stop();
+            Assert.True(System.Threading.Tasks.Task.Run(() => server.Stop()).Wait(10000));
+        }
+
+        [Fact]
         public void DateTimeUtilsWritesAndReadsBothIsoForms()
         {
             Assert.Equal("2024-01-02T03:04:05Z", DateTimeUtils.GetIso8601DateTimeUtc(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc)));

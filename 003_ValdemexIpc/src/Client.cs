@@ -8,8 +8,8 @@ namespace Valdemex.Ipc
     public class Client
     {
         /// <summary>
-        /// Same size as the server's buffer; a reply longer than this cannot fit in the single
-        /// receive buffer.
+        /// Same size as the server's buffer; Connection.Read grows the receive buffer for a longer
+        /// reply.
         /// </summary>
         const int BufferSize = 4095;
 
@@ -68,7 +68,7 @@ namespace Valdemex.Ipc
                 conn.Write(data.data);
                               
                 byte[] buf = new byte[BufferSize];
-                int size = conn.Read(buf);
+                int size = conn.Read(ref buf);
                 // An empty reply or a missing handler leaves the reply unread; the handler gets
                 // the whole fixed buffer, with zero bytes past the reply.
                 if(size > 0 && data.handler != null)

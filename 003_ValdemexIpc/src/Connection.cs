@@ -12,16 +12,17 @@ namespace Valdemex.Ipc
         }
 
         /// <summary>
-        /// Loops until the whole message is in; each Read starts at offset 0, so with a message
-        /// longer than the buffer later chunks overwrite earlier ones while the returned total
-        /// still counts them all.
+        /// Loops until the whole message is in; each Read goes on after the bytes already read,
+        /// and a message longer than the buffer grows it.
         /// </summary>
-        public int Read(byte[] buffer)
+        public int Read(ref byte[] buffer)
         {
             int size = 0;
             do
             {
-                size += Pipe.Read(buffer, 0, buffer.Length);
+                if (size == buffer.Length)
+                    System.Array.Resize(ref buffer, buffer.Length * 2);
+                size += Pipe.Read(buffer, size, buffer.Length - size);
             } while (!Pipe.IsMessageComplete);
             return size;
         }

@@ -8,8 +8,8 @@ namespace Valdemex.Ipc
     public class Server
     {
         /// <summary>
-        /// Used both for the pipe's in and out buffers and for the receive buffer, so larger
-        /// requests are not supported in one read.
+        /// Used both for the pipe's in and out buffers and for the first receive buffer, which
+        /// Connection.Read grows for a longer request.
         /// </summary>
         const int BufferSize = 4095;
 
@@ -52,6 +52,11 @@ namespace Valdemex.Ipc
 
         public void Stop()
         {
+            // A server that is not running has no worker to wake or wait for.
+            if (!IsRunning)
+            {
+                return;
+            }
             // Must be cleared before connecting the bait clients so each woken thread sees it
             // false and leaves its loop.
             IsRunning = false;
@@ -121,27 +126,37 @@ namespace Valdemex.Ipc
                         break; 
                     }
 
-                    var conn = new Connection(pipeStream);
-                    
-                    // The request is parsed from the whole buffer, so bytes left over from an
-                    // earlier, longer request can follow the current one.
-                    conn.Read(buf);
-                    MessageStream responseMessage = null;
-                    using (MemoryStream memoryStream = new MemoryStream(buf))
+                    try
                     {
-                        using (BinaryReader reader = new BinaryReader(memoryStream))
-                        {
-                            responseMessage = messageHandler(new MessageStream(reader));
-                        }
-                    }
+                        var conn = new Connection(pipeStream);
 
-                    // A handler returning null still sends a reply, the "ok" string, because the
-                    // client always waits for one.
-                    if (responseMessage == null)
-                    {
-                        responseMessage = okMessage;
+                        // The request is parsed from the whole buffer, so bytes left over from an
+                        // earlier, longer request can follow the current one.
+                        conn.Read(ref buf);
+                        MessageStream responseMessage = null;
+                        using (MemoryStream memoryStream = new MemoryStream(buf))
+                        {
+                            using (BinaryReader reader = new BinaryReader(memoryStream))
+                            {
+                                responseMessage = messageHandler(new MessageStream(reader));
+                            }
+                        }
+
+                        // A handler returning null still sends a reply, the "ok" string, because the
+                        // client always waits for one.
+                        if (responseMessage == null)
+                        {
+                            responseMessage = okMessage;
+                        }
+                        conn.Write(responseMessage.ToArray());
                     }
-                    conn.Write(responseMessage.ToArray());
+                    catch (Exception ex)
+                    {
+                        // A failed request, from the handler or a broken pipe, is only logged; the
+                        // worker goes on with the next client.
+                        Console.WriteLine("[Error][Ipc.Server] Request failed on thread[{0}]. {1}", 
+                            threadId, ex.Message);
+                    }
 
                     try
                     {
@@ -158,8 +173,8 @@ namespace Valdemex.Ipc
             }
             catch (Exception ex)
             {
-                // Any exception, including one thrown by the handler, ends this worker for good;
-                // the others keep running.
+                // An exception outside a request, such as a failed pipe creation or wait, ends
+                // this worker for good; the others keep running.
                 Console.WriteLine("[Error][Ipc.Server] {0}", ex.Message);
             }
             finally

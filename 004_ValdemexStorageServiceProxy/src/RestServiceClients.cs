@@ -74,11 +74,15 @@ namespace Valdemex.StorageService.Proxy
         }
 
         /// <summary>
-        /// The channel is disposed before the factory that created it.
+        /// The channel is disposed before the factory that created it. A faulted channel cannot be
+        /// closed, so it is aborted instead.
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)this.Channel).Dispose();
+            if (InnerChannel.State == CommunicationState.Faulted)
+                InnerChannel.Abort();
+            else
+                ((IDisposable)this.Channel).Dispose();
             ((IDisposable)this.ChannelFactory).Dispose();
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -35,9 +36,10 @@ namespace Valdemex.StorageService.Contract
                 // We need to get the value of the property that we are currently evaluating
                 object value = property.GetValue(request, null);
 
-                // Add to the signature
+                // Add to the signature. Values are written in the en-US culture, as the signing
+                // clients write dates, so both sides sign the same text on any local culture.
                 if (value != null)
-                    body[dataMemberAttribute.Name] = value.ToString();
+                    body[dataMemberAttribute.Name] = Convert.ToString(value, CultureInfo.CreateSpecificCulture("en-us"));
             }
             }
 

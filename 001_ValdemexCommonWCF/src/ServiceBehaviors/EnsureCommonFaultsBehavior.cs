@@ -47,7 +47,7 @@ namespace Valdemex.Common.WCF.ServiceBehaviors
             {
                 // Do not apply faulting to MEX, as per Microsoft's direction
                 if (serviceEndpoint.Binding.Name.ToUpper() == "METADATAEXCHANGEHTTPBINDING")
-                    break;
+                    continue;
 
                 // Go through all the operations
                 foreach (OperationDescription operation in serviceEndpoint.Contract.Operations)

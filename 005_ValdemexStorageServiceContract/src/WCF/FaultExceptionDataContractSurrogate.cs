@@ -107,12 +107,20 @@ namespace Valdemex.StorageService.Contract.WCF
         public object GetObjectToSerialize(object obj, Type targetType)
         {
             FaultException tmpFaultException = obj as FaultException;
-            
+            // Only a fault is swapped; its BaseFault detail gives the three members.
+            if (tmpFaultException == null)
+            {
+                return obj;
+            }
+
+            var property = tmpFaultException.GetType().GetProperty("Detail");
+            BaseFault detail = property != null ? property.GetValue(tmpFaultException, null) as BaseFault : null;
 
             return new FaultExceptionSurrogate
                        {
-                           ErrorNumber = 1,
-                           Description =  string.Empty
+                           ErrorNumber = detail != null ? detail.ErrorNumber : 1,
+                           Description = detail != null ? detail.Description : string.Empty,
+                           IsSenderFault = detail != null && detail.IsSenderFault
                        };
         }
 

@@ -30,12 +30,13 @@ namespace Valdemex.StorageService.Contract.WCF
             if (error is FaultException)
             {
                 var property = error.GetType().GetProperty("Detail");
-                var detail = property.GetGetMethod().Invoke(error, null);
+                // A plain FaultException, or one without a detail, gets the generic ReceiverFault.
+                var detail = (property != null ? property.GetGetMethod().Invoke(error, null) : null) ?? ReceiverFault.GenerateUnexpectedReceiverFault();
                 fault = Message.CreateMessage(version, string.Empty, detail, new DataContractJsonSerializer(detail.GetType()));
                 // Set the default message of the response
                 message = "See fault object for more information.";
                 // Depending on the error type, set the correct status code.
-                if (property.PropertyType == typeof (SenderFault) || property.PropertyType.IsSubclassOf(typeof (SenderFault)))
+                if (detail is SenderFault)
                 {
                     statusCode = HttpStatusCode.InternalServerError;
                 }
@@ -46,7 +47,7 @@ namespace Valdemex.StorageService.Contract.WCF
             }
             else if (error is FormatException)
             {
-                statusCode = HttpStatusCode.InternalServerError;
+                statusCode = HttpStatusCode.BadRequest;
                 message = "Invalid parameter : " + error.Message;
                 fault = Message.CreateMessage(version, string.Empty, "Invalid parameter : " + error.Message, new DataContractJsonSerializer(typeof(string)));
             }

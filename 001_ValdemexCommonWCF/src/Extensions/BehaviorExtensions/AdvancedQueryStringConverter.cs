@@ -127,6 +127,11 @@ namespace Valdemex.Common.WCF.Extensions.BehaviorExtensions
             if (parameterType.IsArray)
             {
                 Array converting = parameter as Array;
+                // A null array becomes a null string, as a null nullable does below.
+                if (converting == null)
+                {
+                    return null;
+                }
 
                 List<string> builder = new List<string>();
                 foreach (var item in converting)

@@ -34,8 +34,9 @@ namespace Valdemex.Common.WCF.Extensions.BehaviorExtensions
             {
                 //Get the Detail property of the exception using reflection
                 System.Reflection.PropertyInfo eexDetail = error.GetType().GetProperty("Detail");
-                //Get the value of the property.
-                object eexDetailValue = eexDetail.GetGetMethod().Invoke(error, null);
+                //Get the value of the property. A plain FaultException, or one without a detail,
+                //gets the generic ReceiverFault.
+                object eexDetailValue = (eexDetail != null ? eexDetail.GetGetMethod().Invoke(error, null) : null) ?? ReceiverFault.GenerateUnexpectedReceiverFault();
                 // Serializes the Detail object with its runtime type, so derived detail types keep
                 // their own fields.
                 fault = Message.CreateMessage(version, string.Empty, eexDetailValue, new DataContractJsonSerializer(eexDetailValue.GetType()));
@@ -50,7 +51,7 @@ namespace Valdemex.Common.WCF.Extensions.BehaviorExtensions
                 responseMessageProperty.Headers.Add("Content-type", "application/json");
                 // SenderFault details, including derived ones, become 400; every other fault
                 // detail becomes 500.
-                if (eexDetail.PropertyType == typeof(SenderFault) || eexDetail.PropertyType.IsSubclassOf(typeof(SenderFault)))
+                if (eexDetailValue is SenderFault)
                     responseMessageProperty.StatusCode = HttpStatusCode.BadRequest;
                 else
                     responseMessageProperty.StatusCode = HttpStatusCode.InternalServerError;

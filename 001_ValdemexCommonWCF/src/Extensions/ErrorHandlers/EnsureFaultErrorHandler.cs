@@ -28,10 +28,10 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
             // A fault message already set by an earlier handler is kept unchanged.
             if (fault == null)
             {
-                // The reason carries error.Message, so the exception text reaches the client. The
+                // The reason is the generic text, so the exception text stays on the server. The
                 // code is a Receiver code with the number as subcode, Receiver/"256".
                 FaultException<ReceiverFault> faultException = new FaultException<ReceiverFault>(
-                    ReceiverFault.GenerateUnexpectedReceiverFault(), error.Message,
+                    ReceiverFault.GenerateUnexpectedReceiverFault(), ReceiverFault.ERR_COMMON_UNEXPECTED_STR,
                     FaultCode.CreateReceiverFaultCode(new FaultCode((ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER).ToString())));
                 MessageFault messageFault = faultException.CreateMessageFault();
                 fault = Message.CreateMessage(version, messageFault, faultException.Action);

@@ -47,9 +47,10 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
                 }
 
                 // The allowed type and its subclasses reach the client as thrown and are logged
-                // only at Debug.
-                if (exc.GetType().Equals(m_FaultManagementAttribute.AllowedExceptionType) ||
-                   exc.GetType().IsSubclassOf(m_FaultManagementAttribute.AllowedExceptionType))
+                // only at Debug. With no allowed type set, nothing is let through.
+                if (m_FaultManagementAttribute.AllowedExceptionType != null &&
+                   (exc.GetType().Equals(m_FaultManagementAttribute.AllowedExceptionType) ||
+                   exc.GetType().IsSubclassOf(m_FaultManagementAttribute.AllowedExceptionType)))
                 {
                     // Re-Throw exception because its an allowed exception
                     m_Logger.Debug("Error while calling method " + invocation.Method.Name, exc);

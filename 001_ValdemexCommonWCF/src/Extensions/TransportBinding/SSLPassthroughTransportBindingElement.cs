@@ -22,12 +22,21 @@ namespace Valdemex.Common.WCF.Extensions.TransportBinding
             }
         }
 
+        public SSLPassthroughTransportBindingElement()
+        {
+        }
+
+        protected SSLPassthroughTransportBindingElement(SSLPassthroughTransportBindingElement elementToBeCloned)
+            : base(elementToBeCloned)
+        {
+        }
+
         /// <summary>
-        /// Returns a fresh instance, so the clone has default values for every base HTTP setting.
+        /// The clone keeps every base HTTP setting of this element.
         /// </summary>
         public override BindingElement Clone()
         {
-            return new SSLPassthroughTransportBindingElement();
+            return new SSLPassthroughTransportBindingElement(this);
         }
 
         #region ITransportTokenAssertionProvider Implementation

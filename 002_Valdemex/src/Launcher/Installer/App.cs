@@ -17,11 +17,11 @@ namespace Valdemex.Launcher.Installer
             {
                 if (arg.StartsWith("-lang=", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    language = arg.Replace("-lang=", "");
+                    language = arg.Substring("-lang=".Length);
                 }
                 else if (arg.StartsWith("-dir=", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    installDir = arg.Replace("-dir=", "");
+                    installDir = arg.Substring("-dir=".Length);
                 }
             }
 
