@@ -46,6 +46,12 @@ namespace Valdemex.Tests
             Assert.Equal(70000, BitConverter.ToInt32(packed, 4));
             Assert.True(packed.Length < data.Length);
             Assert.Equal(data, Extract(packed));
+
+            // A stream read from its middle packs only what is left of it.
+            var rest = new MemoryStream(data) { Position = 100 };
+            var output = new MemoryStream();
+            Assert.True(System.Threading.Tasks.Task.Run(() => GearLzoCompressor.Compress(rest, output, true)).Wait(10000));
+            Assert.Equal(data.Skip(100).ToArray(), Extract(output.ToArray()));
         }
 
         [Fact]

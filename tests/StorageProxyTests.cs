@@ -49,7 +49,9 @@ namespace Valdemex.Tests
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "hello");
-            Assert.Equal(System.Net.HttpStatusCode.OK, storage.UploadFile("content", "a.txt", file, "text/plain"));
+            // The upload only reads, so a report still open for reading elsewhere is sent.
+            using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal(System.Net.HttpStatusCode.OK, storage.UploadFile("content", "a.txt", file, "text/plain"));
             File.Delete(file);
 
             using (var client = new ContentServiceClient(stub.Url))

@@ -120,6 +120,13 @@ namespace Valdemex.Tests
             Assert.False(File.Exists(manifest));
             Assert.True(File.Exists(kept));
 
+            string keep = Path.Combine(root, "keep");
+            Directory.CreateDirectory(Path.Combine(keep, "inner"));
+            File.WriteAllText(Path.Combine(keep, "inner", "k.txt"), "x");
+            IoUtils.ForceDeleteDirectory(root, new[] { keep });
+            Assert.True(File.Exists(Path.Combine(keep, "inner", "k.txt")));
+            Assert.False(Directory.Exists(Path.Combine(root, "Metadata")));
+
             IoUtils.ForceDeleteDirectory(root);
             Assert.False(Directory.Exists(root));
         }

@@ -674,9 +674,14 @@ namespace Valdemex.Launcher
         {
             // The payload and status are captured here, before the new-install check and before
             // queuing, so the upload sends the state as of this call even if funnelStats changes
-            // afterwards. The serialize runs without locking funnelStats.
-            string sendValue = serializer.Serialize(this.funnelStats);
-            InstallStatus installStepStatus = this.funnelStats.installStatus;
+            // afterwards. Both are read under the funnelStats lock, so they form one state.
+            string sendValue;
+            InstallStatus installStepStatus;
+            lock (this.funnelStats)
+            {
+                sendValue = serializer.Serialize(this.funnelStats);
+                installStepStatus = this.funnelStats.installStatus;
+            }
 
             //if we expect this funnel to run only on new install, escape if user is not new
             if (isUploadOnNewInstall && !this.isNewInstall)

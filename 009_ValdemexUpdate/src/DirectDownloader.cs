@@ -21,6 +21,8 @@ namespace Valdemex.Update
 
         private System.Timers.Timer _Timer;
 
+        private double TotalDownloadSpeedLastInstant { get; set; }
+
         private List<HttpDownload> DownloaderList
         {
             get { return _DownloaderList; }
@@ -160,6 +162,13 @@ namespace Valdemex.Update
 
         protected override void StartDownload(UpdaterPatch currentDownload)
         {
+            // A patch without a web seed has no HTTP download; it fails as a download error does.
+            if (CurrentDownload.HttpDownload == null)
+            {
+                httpDownload_OnMessage(this, new MessageCallbackArgs(MessageType.Error, "No web seed for " + CurrentDownload.Version));
+                return;
+            }
+
             _Timer.Start();
 
             CurrentDownload.HttpDownload.Start();

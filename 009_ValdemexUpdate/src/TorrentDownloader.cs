@@ -57,7 +57,7 @@ namespace Valdemex.Update
             // The router mapping uses the port the engine's listener actually bound to, not the
             // requested port.
             _natMapper = new PortMapper("", 
-										_torrentEngine.Listener.Endpoint.ToString(), 
+										_torrentEngine.Listener.Endpoint.Port, 
 										_torrentEngine.Listener.Endpoint.Port);
             _natMapper.OnMessage += OnTorrentNatMapperMessage;
         }
@@ -283,8 +283,8 @@ namespace Valdemex.Update
             {
                 case TorrentState.Error:
                     // Guards against repeat Error notifications so the failed patch is queued only
-                    // once.
-                    if (e.OldState != TorrentState.Error)
+                    // once, and against an error while no patch is downloading.
+                    if (e.OldState != TorrentState.Error && CurrentDownload != null)
                     {
                         CurrentDownload.State = PatchState.Error;
                         InvokeQueuePatch(CurrentDownload);

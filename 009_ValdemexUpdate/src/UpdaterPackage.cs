@@ -110,8 +110,8 @@ namespace Valdemex.Update
             if (other == null)
                 return false;
 
-            // Type is not compared here, although it is mixed into the hash.
-            if (Name != other.Name)
+            // Type is compared as well, since it is mixed into the hash.
+            if (Name != other.Name || Type != other.Type)
                 return false;
 
             if (Patches.Count != other.Patches.Count)

@@ -12,7 +12,7 @@ namespace Valdemex.Update
             totalSize = 0;
             List<string> fileList = new List<string>();
 
-            using (BinaryReader reader = new BinaryReader(File.Open(fileName, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)))
             {
                 int fileLen = (int)reader.BaseStream.Length;
                 while (reader.BaseStream.Position < fileLen)

@@ -153,7 +153,8 @@ namespace PelmeVel
         /// </summary>
         private static void CompressChunkMode(Stream input, Stream output)
         {
-            var totalLengthLeft = input.Length;
+            // Only what is left after the stream's position is packed, as in whole-file mode.
+            var totalLengthLeft = input.Length - input.Position;
 
             output.Write(BitConverter.GetBytes(GearLzoHeader), 0, 4);
             // GetBytes on a long gives 8 bytes, and only the first 4 are written. On a
@@ -164,6 +165,9 @@ namespace PelmeVel
             while (totalLengthLeft > 0)
             {
                 int lengthRead = EnsureChunkIsRead(input, buffer, SafeWriteSize);
+                // A stream that ends before its reported length fails the compression.
+                if (lengthRead == 0)
+                    throw new EndOfStreamException();
                 // The last chunk is usually short. Shrinking the buffer keeps stale bytes from the
                 // previous chunk out of the compressed data.
                 if (lengthRead < SafeWriteSize)

@@ -16,7 +16,7 @@ namespace PelmeVel
         public static ILog Log { get; set; }
 
         private Settings settings;
-        private bool isAlive;
+        private volatile bool isAlive;
 
         private StorageServiceClient storageClient;
         private Thread thread;
@@ -42,6 +42,8 @@ namespace PelmeVel
 
             LogInfo("[HdReportManager] Monitored Folder={0}, Extension={1}", settings.MonitoredFolder, settings.MonitoredExtension);
 
+            // Set before the worker starts, so a Stop right after Start is not overwritten.
+            isAlive = true;
             thread = new Thread(new ThreadStart(MainLoop));
             // As a background thread, it does not keep the process alive.
             thread.IsBackground = true;
@@ -59,9 +61,6 @@ namespace PelmeVel
 
         void MainLoop()
         {
-            // Set on the worker thread, so Stop takes effect only once the loop has started.
-            isAlive = true;
-
             System.Diagnostics.Stopwatch watch = new System.Diagnostics.Stopwatch();
             watch.Start();
 
@@ -149,6 +148,13 @@ namespace PelmeVel
                     catch ( Exception e )
                     {
                         LogInfo( "[HdReportManager] Failed to compress file. Exception: {0}", e.Message );
+                        // A half-written .lzma is removed, so the scan for leftovers does not
+                        // upload it.
+                        if ( lzmaStream != null )
+                        {
+                            lzmaStream.Close();
+                            File.Delete( extFile );
+                        }
                         return;
                     }
                     finally

@@ -99,7 +99,7 @@ namespace StorageServiceHelper
             // added and before any entry changes.
             queryString.Add("sig", SignatureBuilder.ComputeSignature(queryString, ApiPrivateKey));
 
-            using (FileStream fs = File.Open(fileToUpload, FileMode.Open))
+            using (FileStream fs = File.Open(fileToUpload, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 HttpStatusCode statusCode;
                 String redirectUrl;

@@ -103,10 +103,9 @@ namespace Valdemex.Utils
 			while (cleanupDirectories.Count > 0)
 			{
 				DirectoryInfo currentDirectory = cleanupDirectories.Pop();
-				// Folders in the ignore list are kept, and so are their ancestors in effect:
-				// Delete(true) on a parent would fail or remove the kept folder, so callers should
-				// list only paths they accept losing with the parent.
-				if (!IsPartOf(ignoreFolders, currentDirectory.FullName))
+				// Folders in the ignore list are kept, and so are their ancestors, which are not
+				// empty while they still hold a kept folder.
+				if (!IsPartOf(ignoreFolders, currentDirectory.FullName) && currentDirectory.GetFileSystemInfos().Length == 0)
 					currentDirectory.Delete(true);
 			}
 		}

@@ -82,8 +82,9 @@ namespace Valdemex.Utils
         }
 
         /// <summary>
-        /// Every flag is cleared before the settings are loaded, so a failed load returns false
-        /// with all checks reading as not OK rather than keeping results from an earlier run.
+        /// Every flag and the bad-address list are cleared before the settings are loaded, so a
+        /// failed load returns false with all checks reading as not OK rather than keeping results
+        /// from an earlier run.
         /// </summary>
         public bool Run(ref List<string> cdnUrls)
         {
@@ -98,6 +99,7 @@ namespace Valdemex.Utils
             }
             {
                this._torrentClientOk.Ⴃ = false;
+               this._torrentClientOk.Ⴓ.Clear();
             }
             // Every later test reads its addresses from the settings file, so nothing is tested
             // unless it loads.
@@ -109,6 +111,7 @@ namespace Valdemex.Utils
             }
             TestVersionFile();
             TestTracker();
+            TestTorrentClient();
             TestLPD();
             TestUPnP();
             TestCdnUrls(ref cdnUrls);
@@ -201,6 +204,8 @@ namespace Valdemex.Utils
                 // client already holds it.
                 sockC2.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, true);
                 sockC2.Client.Bind(remoteEp);
+                // Without a reply in 1.5 seconds the read throws and the check fails, as in TestUPnP.
+                sockC2.Client.ReceiveTimeout = 1500;
                 // The group is joined before anything is sent; sending first could lose the
                 // looped-back packet.
                 sockC2.JoinMulticastGroup(System.Net.IPAddress.Parse(NoSystemMenuException.Ⴓ(1, 783377187, 9)));
@@ -323,7 +328,12 @@ namespace Valdemex.Utils
             var end = NoSystemMenuException.Ⴓ(0, 783377794, 12);
             result = result.Substring(result.IndexOf(begin) + begin.Length);
 
-            result = result.Substring(0, result.IndexOf(end));
+            var endIndex = result.IndexOf(end);
+            if (-1 == endIndex)
+            {
+                return;
+            }
+            result = result.Substring(0, endIndex);
             _upnpOk = true;
         }
 

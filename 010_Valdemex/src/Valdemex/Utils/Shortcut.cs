@@ -120,6 +120,9 @@ namespace Valdemex.Utils
                 HChangeNotifyFlags.SHCNF_IDLIST,
                 result,
                 System.IntPtr.Zero);
+            // The shell allocated the item list; it is freed once notified.
+            Marshal.FreeCoTaskMem(result);
+            result = IntPtr.Zero;
 
             // and refreshing the machine programs menu
             SHGetSpecialFolderLocation(
@@ -131,6 +134,7 @@ namespace Valdemex.Utils
                 HChangeNotifyFlags.SHCNF_IDLIST,
                 result,
                 System.IntPtr.Zero);
+            Marshal.FreeCoTaskMem(result);
 
             // and then broadcasting a settings change
             SendMessageTimeout(
