@@ -35,7 +35,8 @@ namespace Valdemex.StorageService.Contract.WCF
                 fault = Message.CreateMessage(version, string.Empty, detail, new DataContractJsonSerializer(detail.GetType()));
                 // Set the default message of the response
                 message = "See fault object for more information.";
-                // Depending on the error type, set the correct status code.
+                // Depending on the error type, set the correct status code. Sender faults stay 500
+                // as well: the JSON fault client reads only a 500 reply as a fault.
                 if (detail is SenderFault)
                 {
                     statusCode = HttpStatusCode.InternalServerError;
