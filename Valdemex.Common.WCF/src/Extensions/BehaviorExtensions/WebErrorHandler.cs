@@ -33,13 +33,13 @@ namespace Valdemex.Common.WCF.Extensions.BehaviorExtensions
             if (error is FaultException)
             {
                 //Get the Detail property of the exception using reflection
-                System.Reflection.PropertyInfo eexDetail = error.GetType().GetProperty("Detail");
+                System.Reflection.PropertyInfo detailProperty = error.GetType().GetProperty("Detail");
                 //Get the value of the property. A plain FaultException, or one without a detail,
                 //gets the generic ReceiverFault.
-                object eexDetailValue = (eexDetail != null ? eexDetail.GetGetMethod().Invoke(error, null) : null) ?? ReceiverFault.GenerateUnexpectedReceiverFault();
+                object detail = (detailProperty != null ? detailProperty.GetGetMethod().Invoke(error, null) : null) ?? ReceiverFault.GenerateUnexpectedReceiverFault();
                 // Serializes the Detail object with its runtime type, so derived detail types keep
                 // their own fields.
-                fault = Message.CreateMessage(version, string.Empty, eexDetailValue, new DataContractJsonSerializer(eexDetailValue.GetType()));
+                fault = Message.CreateMessage(version, string.Empty, detail, new DataContractJsonSerializer(detail.GetType()));
                 //Map detail to message body using Json.
 
                 //Set the message body format to Json.
@@ -51,7 +51,7 @@ namespace Valdemex.Common.WCF.Extensions.BehaviorExtensions
                 responseMessageProperty.Headers.Add("Content-type", "application/json");
                 // SenderFault details, including derived ones, become 400; every other fault
                 // detail becomes 500.
-                if (eexDetailValue is SenderFault)
+                if (detail is SenderFault)
                     responseMessageProperty.StatusCode = HttpStatusCode.BadRequest;
                 else
                     responseMessageProperty.StatusCode = HttpStatusCode.InternalServerError;

@@ -20,7 +20,7 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
         public bool HandleError(Exception error)
         {
             // Only FaultException errors are reported as handled.
-            return error is FaultException ? true : false;
+            return error is FaultException;
         }
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
@@ -32,7 +32,7 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
                 // code is a Receiver code with the number as subcode, Receiver/"256".
                 FaultException<ReceiverFault> faultException = new FaultException<ReceiverFault>(
                     ReceiverFault.GenerateUnexpectedReceiverFault(), ReceiverFault.ERR_COMMON_UNEXPECTED_STR,
-                    FaultCode.CreateReceiverFaultCode(new FaultCode((ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER).ToString())));
+                    FaultCode.CreateReceiverFaultCode(new FaultCode(ReceiverFault.ERR_COMMON_UNEXPECTED_NUMBER.ToString())));
                 MessageFault messageFault = faultException.CreateMessageFault();
                 fault = Message.CreateMessage(version, messageFault, faultException.Action);
             }

@@ -124,11 +124,11 @@ namespace Valdemex.Common.WCF.Extensions.ErrorHandlers
         public void SetInterceptedComponentModel(ComponentModel target)
         {
             // Get custom attributes for fault management
-            object[] aCustomAttrFault =
+            object[] faultAttributes =
               target.Implementation.GetCustomAttributes(typeof(FaultManagementAttribute), true);
             // The implementation must carry FaultManagementAttribute. Otherwise indexing [0]
             // throws IndexOutOfRangeException.
-            this.m_FaultManagementAttribute = (FaultManagementAttribute)aCustomAttrFault[0];
+            this.m_FaultManagementAttribute = (FaultManagementAttribute)faultAttributes[0];
 
             // Grab logger based on component model
             this.m_Logger = LogManager.GetLogger(target.Implementation);
