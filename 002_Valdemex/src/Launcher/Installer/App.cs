@@ -27,16 +27,16 @@ namespace Valdemex.Launcher.Installer
 
             // Language and InstallDir are set before Initialize so it sees them. With no switches
             // both stay empty strings.
-            InstallerWindow iw = new InstallerWindow();
-			iw.Language = language;
-			iw.InstallDir = installDir;
-            if (iw.Initialize())
+            InstallerWindow installerWindow = new InstallerWindow();
+			installerWindow.Language = language;
+			installerWindow.InstallDir = installDir;
+            if (installerWindow.Initialize())
             {
                 // A false result closes the window and ends this handler. A true result leaves the
                 // window open to drive the install.
-                if (iw.BeginInstallAndUpdateLauncher() == false)
+                if (installerWindow.BeginInstallAndUpdateLauncher() == false)
                 {
-                    iw.Close();
+                    installerWindow.Close();
                     return;
                 }
             }

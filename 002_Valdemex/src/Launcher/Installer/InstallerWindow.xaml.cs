@@ -270,7 +270,7 @@ namespace Valdemex.Launcher.Installer
 
             // Width scales the 300 px MaxWidth by the percentage. For example, 45% gives 300 * 45
             // / 100 = 135 px.
-            this.progressDelete.Width = ((double)this.progressDelete.MaxWidth * (double)e.ProgressPercentage / 100.0);
+            this.progressDelete.Width = this.progressDelete.MaxWidth * e.ProgressPercentage / 100.0;
         }
         
         /// <summary>
@@ -299,13 +299,13 @@ namespace Valdemex.Launcher.Installer
             try
             {
                 // This works so we can launch the launcher with custom query.
-                string launcher_path = string.Format("dfshim.dll,ShOpenVerbApplication {0}?newinstall={1}&guid={2}{3}",
+                string launcherArguments = string.Format("dfshim.dll,ShOpenVerbApplication {0}?newinstall={1}&guid={2}{3}",
                                                      this.launcherlink, 
                                                      this.isnewinstall.ToString(), 
                                                      this.guid, 
                                                      this.GetClickOnceQueryString());
 
-                Process.Start("rundll32.exe", launcher_path);
+                Process.Start("rundll32.exe", launcherArguments);
             }
             catch (Exception ex)
             {
