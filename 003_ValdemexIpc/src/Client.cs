@@ -54,7 +54,7 @@ namespace Valdemex.Ipc
             NamedPipeClientStream clientPipe = null;
             try
             {
-                var data = (Message)state;
+                var message = (Message)state;
 
                 clientPipe = new NamedPipeClientStream(".", PipeName, 
                     PipeDirection.InOut, PipeOptions.None);
@@ -65,19 +65,19 @@ namespace Valdemex.Ipc
                 clientPipe.ReadMode = PipeTransmissionMode.Message;
 
                 var conn = new Connection(clientPipe);
-                conn.Write(data.data);
+                conn.Write(message.data);
                               
                 byte[] buf = new byte[BufferSize];
                 int size = conn.Read(ref buf);
                 // An empty reply or a missing handler leaves the reply unread; the handler gets
                 // the whole fixed buffer, with zero bytes past the reply.
-                if(size > 0 && data.handler != null)
+                if(size > 0 && message.handler != null)
                 {
                     using (MemoryStream memoryStream = new MemoryStream(buf))
                     {
                         using (BinaryReader reader = new BinaryReader(memoryStream))
                         {
-                            data.handler(new MessageStream(reader));
+                            message.handler(new MessageStream(reader));
                         }
                     }
                 }

@@ -28,14 +28,12 @@ namespace Valdemex.Ipc
 
         public byte[] ToArray()
         {
-            byte[] toReturn = null;
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 using (BinaryWriter writer = new BinaryWriter(memoryStream))
                 {
                     // Throws if this instance was built from a reader, since args is then null.
-                    var argCount = args.Length;
-                    if (argCount > 0)
+                    if (args.Length > 0)
                     {
                         foreach(var a in args)
                         {
@@ -44,9 +42,8 @@ namespace Valdemex.Ipc
                     }
                     writer.Flush();
                 }
-                toReturn = memoryStream.ToArray();
+                return memoryStream.ToArray();
             }
-            return toReturn;
         }
 
         public byte ReadByte()
