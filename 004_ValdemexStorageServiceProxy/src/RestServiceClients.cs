@@ -335,9 +335,9 @@ namespace Valdemex.StorageService.Proxy
 
             // TrimEnd drops the final separator. Guid text never ends in a comma, so no id
             // characters are lost.
-            var productsIds = productBuilder.ToString().TrimEnd(',');
+            var productIds = productBuilder.ToString().TrimEnd(',');
 
-            return this.GetStorageAccountsByProduct(productsIds) ;
+            return this.GetStorageAccountsByProduct(productIds);
         }
         #endregion
 
