@@ -61,14 +61,11 @@ namespace Valdemex.StorageService.Contract
             stringSig.Append(apiSecretKey);
 
             // make the signature
-            string result = Hash(stringSig.ToString());
-
-            // return it.
-            return result;
+            return Hash(stringSig.ToString());
         }
 
         /// <summary>
-        /// Return a hash ogf the string
+        /// Return a hash of the string
         /// </summary>
         private static string Hash(string body)
         {
@@ -79,7 +76,7 @@ namespace Valdemex.StorageService.Contract
             StringBuilder stringBuilder = new StringBuilder();
 
             // For each byte of the array, format it in hexadecimal and append in the string builder.
-            foreach (byte currentByte in hashedBytes.ToList())
+            foreach (byte currentByte in hashedBytes)
             {
                 stringBuilder.AppendFormat("{0:x2}", currentByte);
             }

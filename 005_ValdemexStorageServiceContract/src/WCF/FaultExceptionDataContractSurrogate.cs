@@ -106,15 +106,15 @@ namespace Valdemex.StorageService.Contract.WCF
         /// </returns>
         public object GetObjectToSerialize(object obj, Type targetType)
         {
-            FaultException tmpFaultException = obj as FaultException;
+            FaultException faultException = obj as FaultException;
             // Only a fault is swapped; its BaseFault detail gives the three members.
-            if (tmpFaultException == null)
+            if (faultException == null)
             {
                 return obj;
             }
 
-            var property = tmpFaultException.GetType().GetProperty("Detail");
-            BaseFault detail = property != null ? property.GetValue(tmpFaultException, null) as BaseFault : null;
+            var property = faultException.GetType().GetProperty("Detail");
+            BaseFault detail = property != null ? property.GetValue(faultException, null) as BaseFault : null;
 
             return new FaultExceptionSurrogate
                        {

@@ -67,7 +67,7 @@ namespace Valdemex.StorageService.Contract.WCF
             responseMessageProperty.StatusDescription = message;
 
             // Set the http response to add a json serializer.
-            fault.Properties.Add("WebBodyFormatMessageProperty", new WebBodyFormatMessageProperty(WebContentFormat.Json));
+            fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
             fault.Properties.Add(HttpResponseMessageProperty.Name, responseMessageProperty);
         }
     }

@@ -16,7 +16,7 @@ namespace Valdemex.StorageService.Contract.WCF
     {
         public void AfterReceiveReply(ref Message reply, object correlationState)
         {
-            HttpResponseMessageProperty httpResponse = reply.Properties["httpResponse"] as HttpResponseMessageProperty;
+            HttpResponseMessageProperty httpResponse = reply.Properties[HttpResponseMessageProperty.Name] as HttpResponseMessageProperty;
             // Only an HTTP 500 reply is read as a fault; other statuses pass through unchanged to
             // normal reply handling.
             if (httpResponse.StatusCode == HttpStatusCode.InternalServerError)
@@ -25,7 +25,7 @@ namespace Valdemex.StorageService.Contract.WCF
                 {
                     // The surrogate lets the JSON body be read as a FaultException even though the
                     // exception type itself is not a plain data contract.
-                    var fultJsonSerializer = new DataContractJsonSerializer(
+                    var faultJsonSerializer = new DataContractJsonSerializer(
                         typeof(FaultException),
                         new Type[0],
                         int.MaxValue,
@@ -33,7 +33,7 @@ namespace Valdemex.StorageService.Contract.WCF
                         new FaultExceptionDataContractSurrogate(),
                         false);
 
-                    var exception = fultJsonSerializer.ReadObject(reader) as FaultException;
+                    var exception = faultJsonSerializer.ReadObject(reader) as FaultException;
               
                     throw exception;
                 }

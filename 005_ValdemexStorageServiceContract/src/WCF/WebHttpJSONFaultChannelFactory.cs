@@ -49,9 +49,9 @@ namespace Valdemex.StorageService.Contract.WCF
 
             // Https uses transport security with no client credential, so TLS protects the channel
             // but the caller sends no HTTP authentication.
-            var tmpWebHttps = new WebHttpBinding { Security = { Mode = WebHttpSecurityMode.Transport } };
-            tmpWebHttps.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;
-            return tmpWebHttps;
+            var httpsBinding = new WebHttpBinding { Security = { Mode = WebHttpSecurityMode.Transport } };
+            httpsBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;
+            return httpsBinding;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Valdemex.StorageService.Contract.Attribute.Protocol
             // Highest priority so a missing-parameter error is reported before other checks on the
             // same field.
             ValidationPriority = ValidationPriorityCode.Highest;
-            SenderFaultErrorCode = Contract.SenderFaultErrorCode.MissingRequiredParameter;
+            SenderFaultErrorCode = SenderFaultErrorCode.MissingRequiredParameter;
         }
 
         public SenderFaultErrorCode SenderFaultErrorCode { get; set; }
