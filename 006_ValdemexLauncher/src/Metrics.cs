@@ -260,7 +260,7 @@ namespace Valdemex.Launcher
         {
             // These session-wide values are static, so constructing a second Metrics overwrites
             // them for every instance. Stats objects copy them only when they are created.
-            Metrics.ComputerName = System.Environment.MachineName.ToString();
+            Metrics.ComputerName = System.Environment.MachineName;
             Metrics.SessionId = sessionId;
             // startTime is only a placeholder until SetServerTimeAtStartup replaces StartTime with
             // server-based time.
@@ -343,17 +343,15 @@ namespace Valdemex.Launcher
             {
                 foreach (var versionDownloadStat in this.versionDownloadStats)
                 {
-                    VersionDownloadStats v = versionDownloadStat.Value;
-                    v.SessionEndTime = now;
+                    versionDownloadStat.Value.SessionEndTime = now;
                 }
             }
 
             lock (this.versionUploadStats)
             {
-                foreach (var versionUploadStats in this.versionUploadStats)
+                foreach (var versionUploadStat in this.versionUploadStats)
                 {
-                    VersionUploadStats v = versionUploadStats.Value;
-                    v.SessionEndTime = now;
+                    versionUploadStat.Value.SessionEndTime = now;
                 }
             }
 
@@ -757,10 +755,10 @@ namespace Valdemex.Launcher
                 {
                     // Only peers with DownloadSpeed above zero that also match the type filter are
                     // counted.
-                    var validPeerInfo = updater.PeerInfoList.Where(o => (o.DownloadSpeed > 0 && peerTypeCondition(o.Type))).Count();
-                    if (validPeerInfo > 0) 
+                    var activePeerCount = updater.PeerInfoList.Where(o => (o.DownloadSpeed > 0 && peerTypeCondition(o.Type))).Count();
+                    if (activePeerCount > 0)
                     {
-                        peerCountList.Add(validPeerInfo);
+                        peerCountList.Add(activePeerCount);
                         // The average is taken over every sample recorded so far in this list and
                         // rounded up. With samples 1, 2 and 2, the mean 1.67 becomes 2. Calls that
                         // find no active peer add nothing, so they do not pull the average down.
@@ -825,8 +823,7 @@ namespace Valdemex.Launcher
         {
             // The first interface that is up supplies the address. FirstOrDefault yields null when
             // no interface is up, and the order depends on how the OS enumerates adapters.
-            string mac = (from nic in NetworkInterface.GetAllNetworkInterfaces() where nic.OperationalStatus == OperationalStatus.Up select nic.GetPhysicalAddress().ToString()).FirstOrDefault();
-            return mac;
+            return (from nic in NetworkInterface.GetAllNetworkInterfaces() where nic.OperationalStatus == OperationalStatus.Up select nic.GetPhysicalAddress().ToString()).FirstOrDefault();
         }
 
         private static string UtcNowString()
