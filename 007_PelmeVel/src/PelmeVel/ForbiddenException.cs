@@ -9,7 +9,7 @@ namespace PelmeVel
         /// </summary>
         public override string ToString()
         {
-            return (String.Format("Server refuses to fulfill the request"));
+            return "Server refuses to fulfill the request";
         }
     }
 }

@@ -85,12 +85,12 @@ namespace PelmeVel
             }
         }
 
-        void SearchAndSendReport( string extension, bool compress )
+        void SearchAndSendReport( string searchPattern, bool compress )
         {
             try
             {
                 DirectoryInfo dirInfo = new DirectoryInfo( settings.MonitoredFolder );
-                FileInfo[] fileInfos = dirInfo.GetFiles( extension );
+                FileInfo[] fileInfos = dirInfo.GetFiles( searchPattern );
                 if ( fileInfos == null )
                     return;
 

@@ -100,20 +100,20 @@ namespace PelmeVel
         /// A body is written only when args is non-null, and the UBI-Token header is sent only when
         /// a token is given.
         /// </summary>
-        private HttpWebRequest GetWebRequest(string url, string resquestMethod, string token, object args)
+        private HttpWebRequest GetWebRequest(string url, string requestMethod, string token, object args)
         {
-            var webClient = WebRequest.Create(url) as HttpWebRequest;
+            var webRequest = WebRequest.Create(url) as HttpWebRequest;
             var serializer = new JavaScriptSerializer();
 
-            webClient.Method = resquestMethod;
-            webClient.ContentType = "application/json";
+            webRequest.Method = requestMethod;
+            webRequest.ContentType = "application/json";
 
             if (token != null)
-                webClient.Headers.Add("UBI-Token", token);
+                webRequest.Headers.Add("UBI-Token", token);
 
             if (args != null)
             {
-                using (var writer = webClient.GetRequestStream())
+                using (var writer = webRequest.GetRequestStream())
                 {
                     using (var streamWriter = new StreamWriter(writer))
                     {
@@ -122,7 +122,7 @@ namespace PelmeVel
                 }
             }
 
-            return webClient;
+            return webRequest;
         }
 
         protected void HandleExceptions(WebException ex)

@@ -37,7 +37,7 @@ namespace PelmeVel
 
         public override string ToString()
         {
-            return (String.Format("QResultException = {0}", QResult));
+            return String.Format("QResultException = {0}", QResult);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace PelmeVel
     {
         public override string ToString()
         {
-            return string.Format("Unauthorized access to the resource. Indicates that the requested resource requires authentication");
+            return "Unauthorized access to the resource. Indicates that the requested resource requires authentication";
         }
     }
 }

@@ -39,7 +39,7 @@ namespace StorageServiceHelper
             }
         }
 
-        private ConfigurationServiceClient m_ConfigurationServiceClientt;
+        private ConfigurationServiceClient m_ConfigurationServiceClient;
         /// <summary>
         /// Same lazy creation as ContentServiceClient: the URL is read only once.
         /// </summary>
@@ -47,11 +47,11 @@ namespace StorageServiceHelper
         {
             get
             {
-                if (m_ConfigurationServiceClientt == null)
+                if (m_ConfigurationServiceClient == null)
                 {
-                    m_ConfigurationServiceClientt = new ConfigurationServiceClient(StorageServiceURL);
+                    m_ConfigurationServiceClient = new ConfigurationServiceClient(StorageServiceURL);
                 }
-                return m_ConfigurationServiceClientt;
+                return m_ConfigurationServiceClient;
             }
         }
 
@@ -63,9 +63,9 @@ namespace StorageServiceHelper
         {
             ConfigurationServiceClient client = ConfigurationServiceClient;
             var request = new ListBuckets() { ApiKey = ApiPublicKey };
-            var signResult = client.GetBuckets(request.ComputeSignature<ListBuckets>(ApiPrivateKey));
+            var buckets = client.GetBuckets(request.ComputeSignature<ListBuckets>(ApiPrivateKey));
 
-            return signResult.ConvertAll(x => x.BucketName);
+            return buckets.ConvertAll(x => x.BucketName);
         }
 
         public void SubscribeBucket(string bucketName, string description)
@@ -144,10 +144,10 @@ namespace StorageServiceHelper
                         if (s != null)
                         {
                             byte[] buffer = new byte[1024];
-                            int index = 0;
-                            while ((index = s.Read(buffer, 0, buffer.Length)) != 0)
+                            int bytesRead = 0;
+                            while ((bytesRead = s.Read(buffer, 0, buffer.Length)) != 0)
                             {
-                                fs.Write(buffer, 0, index);
+                                fs.Write(buffer, 0, bytesRead);
                             }
                         }
                     }
@@ -199,9 +199,9 @@ namespace StorageServiceHelper
                 statusCode = response.StatusCode;
                 // Falls back to the final response URI when there is no Location header.
                 redirectUrl = response.Headers["Location"] ?? response.ResponseUri.ToString();
-                using (var stream = new StreamReader(response.GetResponseStream()))
+                using (var reader = new StreamReader(response.GetResponseStream()))
                 {
-                    return stream.ReadToEnd();
+                    return reader.ReadToEnd();
                 }
             }
         }

@@ -1,8 +1,7 @@
 using System;
 
 
-namespace
-    PelmeVel
+namespace PelmeVel
 {
     /// <summary>
     /// Carries an ErrorCodes value alongside the message, so callers can tell failure kinds apart

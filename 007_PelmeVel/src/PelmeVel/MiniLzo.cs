@@ -1,8 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace
-    PelmeVel
+namespace PelmeVel
 {
     /// <summary>
     /// LZO1X-1 compression through the system's liblzo2 (Debian package liblzo2-2).

@@ -1,8 +1,7 @@
 using System;
 using System.Runtime;
 
-namespace
-    PelmeVel
+namespace PelmeVel
 {
     /// <summary>
     /// Same shape as MiniLzoException: the message plus an ErrorCodes value naming the header, size
