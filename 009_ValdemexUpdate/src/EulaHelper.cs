@@ -14,10 +14,10 @@ namespace Valdemex.Update
         {
             // Passing false truncates any existing file, so each write replaces the whole JSON
             // document.
-            using (StreamWriter stream = new StreamWriter(filePath, false))
+            using (StreamWriter writer = new StreamWriter(filePath, false))
             {
-                JavaScriptSerializer jss = new JavaScriptSerializer();
-                stream.Write(jss.Serialize(eula));
+                JavaScriptSerializer serializer = new JavaScriptSerializer();
+                writer.Write(serializer.Serialize(eula));
             }
         }
 
@@ -33,10 +33,10 @@ namespace Valdemex.Update
             // Unreadable or malformed JSON also falls back to a fresh Eula instead of throwing.
             try
             {
-                using (TextReader stream = new StreamReader(filePath))
+                using (TextReader reader = new StreamReader(filePath))
                 {
-                    JavaScriptSerializer jss = new JavaScriptSerializer();
-                    return jss.Deserialize<Eula>(stream.ReadToEnd());
+                    JavaScriptSerializer serializer = new JavaScriptSerializer();
+                    return serializer.Deserialize<Eula>(reader.ReadToEnd());
                 }
             }
             catch (Exception)

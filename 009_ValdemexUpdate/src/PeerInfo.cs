@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace Valdemex.Update
 {
     /// <summary>
@@ -15,15 +13,5 @@ namespace Valdemex.Update
         public PeerType Type { get; set; }
         public int DownloadSpeed { get; set; }
         public long VersionDataBytesUploaded { get; set; }
-
-        /// <summary>
-        /// What IoUtils keeps of one copy for its progress callback.
-        /// </summary>
-        internal sealed class CopyProgressDataMember
-        {
-            internal FileInfo source;
-            internal FileInfo destination;
-            internal object state;
-        }
     }
 }

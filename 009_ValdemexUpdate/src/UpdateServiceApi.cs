@@ -44,8 +44,7 @@ namespace Valdemex.Update
                     var config = serializer.Deserialize<List<Configuration>>(data);
                     // Duplicate keys in the reply make ToDictionary throw, which is caught and
                     // yields null.
-                    var returnValue = config.ToDictionary(configuration => configuration.Key, configuration => configuration.Value);
-                    var values = returnValue as Dictionary<string, string>;
+                    var values = config.ToDictionary(configuration => configuration.Key, configuration => configuration.Value);
                     // An "ack" entry carries the server's message. The exception is caught below
                     // and, not being a WebException, yields null.
                     if (values.ContainsKey("ack"))
@@ -121,8 +120,7 @@ namespace Valdemex.Update
                     webClient.Proxy = WebRequest.GetSystemWebProxy();
                     var data = webClient.DownloadString(Url + "/package/get?q=" + environment);
                     var serializer = new JavaScriptSerializer();
-                    var config = serializer.Deserialize<List<Package>>(data);
-                    return config;
+                    return serializer.Deserialize<List<Package>>(data);
                 }
             }
             catch (Exception ex)
@@ -139,8 +137,7 @@ namespace Valdemex.Update
         private void ProcessException(Exception e)
         {
             if (!(e is WebException)) return;
-            var ce = (WebException)e;
-            var response = (HttpWebResponse)ce.Response;
+            var response = (HttpWebResponse)((WebException)e).Response;
             // A WebException without a response, such as a timeout, carries no status and is
             // ignored.
             if (response == null) return;

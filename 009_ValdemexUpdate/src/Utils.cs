@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Valdemex.Update;
 
 namespace Valdemex.Update
 {
@@ -40,7 +39,7 @@ namespace Valdemex.Update
 
         internal static List<FilePatchRecord> ReadPatchRecords(string fileName)
         {
-            List<FilePatchRecord> fList = new List<FilePatchRecord>();
+            List<FilePatchRecord> records = new List<FilePatchRecord>();
 
             using (BinaryReader reader = new BinaryReader(File.Open(fileName, FileMode.Open)))
             {
@@ -57,17 +56,17 @@ namespace Valdemex.Update
                     // read in name length.
                     int fileNameLength = reader.ReadInt32();
 
-                    FilePatchRecord fpr = new FilePatchRecord();
+                    FilePatchRecord record = new FilePatchRecord();
 
-                    fpr.fileName     = Encoding.Unicode.GetString(reader.ReadBytes(fileNameLength * 2));
-                    fpr.fileSize     = 0;
-                    fpr.oldHash      = reader.ReadBytes(16);
-                    fpr.newHash      = reader.ReadBytes(16);
-                    fList.Add(fpr);
+                    record.fileName     = Encoding.Unicode.GetString(reader.ReadBytes(fileNameLength * 2));
+                    record.fileSize     = 0;
+                    record.oldHash      = reader.ReadBytes(16);
+                    record.newHash      = reader.ReadBytes(16);
+                    records.Add(record);
                 }
             }
 
-            return fList;
+            return records;
         }
     }
 

@@ -52,9 +52,7 @@ namespace Valdemex.Update
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             List<Package> packages = serializer.Deserialize<List<Package>>(jsonStr);
             List<Patch> patches = packages[0].Patches;
-            // If the name is not a string, "as string" below turns it into null rather than
-            // throwing.
-            object packageName = packages[0].PackageName;
+            string packageName = packages[0].PackageName;
 
             VersionFile versionFile = new VersionFile();
             // The capacity is preset to the patch count, since exactly one entry is added per
@@ -81,7 +79,7 @@ namespace Valdemex.Update
                     next.version = patch.NextVersion;
                     info.next.Add(next);
                 }
-                info.packageName = packageName as string;
+                info.packageName = packageName;
 
                 versionFile.versions.Add(info);
             }

@@ -41,10 +41,10 @@ namespace Valdemex.Utils
 			ForceDeleteDirectory(path, new string[0]);
 		}
 
-		static bool IsPartOf(string[] v, string s)
+		static bool IsPartOf(string[] folders, string path)
 		{
-			foreach (var folder in v)
-				if (folder.Equals(s, StringComparison.CurrentCultureIgnoreCase))
+			foreach (var folder in folders)
+				if (folder.Equals(path, StringComparison.CurrentCultureIgnoreCase))
 					return true;
 
 			return false;
@@ -120,9 +120,9 @@ namespace Valdemex.Utils
 				string file = String.Concat(dir, @"\", fileOrDir);
 				// An entry naming a folder is removed as a whole tree; anything that exists as
 				// neither a folder nor a file is skipped silently.
-				if (Directory.Exists(file as String))
+				if (Directory.Exists(file))
 				{
-					ForceDeleteDirectory(file as String);
+					ForceDeleteDirectory(file);
 					continue;
 				}
 				// if it is an existing file, clear read-only, hidden and archive attributes, then delete file
@@ -197,14 +197,16 @@ namespace Valdemex.Utils
 		private sealed class CopyProgressData
 		{
 			private CopyFileCallback callback;
-			private PeerInfo.CopyProgressDataMember copyProgressDataMember = new PeerInfo.CopyProgressDataMember();
+			private FileInfo source;
+			private FileInfo destination;
+			private object state;
 
 			public CopyProgressData(FileInfo source, FileInfo destination, CopyFileCallback callback, object state)
 			{
-				copyProgressDataMember.source = source;
-				copyProgressDataMember.destination = destination;
+				this.source = source;
+				this.destination = destination;
 				this.callback = callback;
-				copyProgressDataMember.state = state;
+				this.state = state;
 			}
 
 			/// <summary>
@@ -215,7 +217,7 @@ namespace Valdemex.Utils
 			{
 				// The returned action maps directly to the native progress codes, so the enum
 				// values must stay 0 to 3 in this order.
-				return (int)callback(copyProgressDataMember.source, copyProgressDataMember.destination, copyProgressDataMember.state, totalFileSize, totalBytesTransferred);
+				return (int)callback(source, destination, state, totalFileSize, totalBytesTransferred);
 			}
 		}
 
