@@ -22,10 +22,10 @@ namespace Valdemex.Utils
         /// </summary>
         public static bool ParseIso8601DateTimeUtc(string dts, out System.DateTime dt)
         {
-            string[] s_formats = { "yyyy-MM-ddTHH:mm:ssZ", "yyyy-MM-ddTHH:mm:ss.fffZ" };
+            string[] formats = { "yyyy-MM-ddTHH:mm:ssZ", "yyyy-MM-ddTHH:mm:ss.fffZ" };
             // AssumeUniversal with AdjustToUniversal makes the result's Kind Utc. Null or
             // non-matching text returns false.
-            return System.DateTime.TryParseExact(dts, s_formats, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out dt);
+            return System.DateTime.TryParseExact(dts, formats, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out dt);
         }
 
         /// <summary>
@@ -39,14 +39,14 @@ namespace Valdemex.Utils
             epoch = 0;
 
             // parse the UTC time string
-            System.DateTime htmlDt;
+            System.DateTime utcDateTime;
             // The epoch offset is the tick count at 1970-01-01 UTC, and there are 10,000,000 ticks
             // per second. Division truncates, so 1970-01-01T00:00:01.500Z gives 1.
-            if (!ParseIso8601DateTimeUtc(utc, out htmlDt))
+            if (!ParseIso8601DateTimeUtc(utc, out utcDateTime))
                 return false;
 
             // return the value
-            epoch = (htmlDt.Ticks - 621355968000000000L) / 10000000L; // same as epoch in Javascript
+            epoch = (utcDateTime.Ticks - 621355968000000000L) / System.TimeSpan.TicksPerSecond; // same as epoch in Javascript
             return true;
         }
     }

@@ -49,10 +49,10 @@ namespace Valdemex.Utils
         public Boolean HasKey(String key)
         {
             // The lookup is trimmed to match keys stored trimmed by Add, so " name " finds "name".
-            IComparable<string> target = key.Trim();
+            string target = key.Trim();
             foreach (KeyValuePair<String, Value> kvp in this)
             {
-                if (kvp.Key == (string)target)
+                if (kvp.Key == target)
                 {
                     return true;
                 }
